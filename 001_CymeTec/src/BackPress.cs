@@ -1,0 +1,45 @@
+using System;
+using Android.App;
+using Android.OS;
+using AndroidX.Activity;
+using CymeTec.MAUI;
+
+namespace CymeTec
+{
+    public class BackPress : OnBackPressedCallback
+    {
+        readonly Activity activity;
+        long backPressed;
+
+        /// <summary>
+        /// Passing true enables the callback immediately.
+        /// </summary>
+        public BackPress(Activity activity) : base(true)
+        {
+            this.activity = activity;
+        }
+
+        public override void HandleOnBackPressed()
+        {
+            var nav = Microsoft.Maui.Controls.Application.Current?.MainPage?.Navigation;
+            // Acts only on the root page with no modal open.
+            if (nav != null
+                && nav.NavigationStack.Count <= 1
+                && nav.ModalStack.Count <= 0)
+            {
+                // backPressed starts at zero, so the first press always prompts; a press under
+                // 2000 ms later (e.g. 1500 ms) exits.
+                if (this.backPressed + 2000 > DateTimeOffset.UtcNow.ToUnixTimeMilliseconds())
+                {
+                    this.activity.FinishAndRemoveTask();
+                    Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
+                }
+                else
+                {
+                    this.backPressed = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                    App.ExitApp();
+                }
+            }
+        }
+    }
+}

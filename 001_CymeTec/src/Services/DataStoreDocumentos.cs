@@ -1,0 +1,107 @@
+using CymeTec.Models;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using CymeTec.Helpers;
+
+namespace CymeTec.Services
+{
+    /// <summary>
+    /// Keeps the driver's documents in memory, seeded from SQLite when the object is constructed.
+    /// </summary>
+    public class DataStoreDocumentos : IDataStoreDocumentos
+    {
+        private static DataStoreDocumentos _instance;
+        public static DataStoreDocumentos Instance
+        {
+            get
+            {
+                if (_instance == null)
+                {
+                    _instance = new DataStoreDocumentos();
+                }
+                return _instance;
+            }
+        }
+        public event EventHandler DocumentosChanged;
+        public DataStoreDocumentos() {
+            // This call is not awaited, so GetDocumentos can return the empty starting list until
+            // the SQLite load has finished.
+            Cargar();
+        }
+
+        async Task Cargar() {
+            documentos = await SQLiteDocumentsStore.Instance.GetDocumentosAsync();
+        }
+
+        List<Documento> documentos = new List<Documento>();
+        public List<Documento> GetDocumentos()
+        {
+            return documentos;
+        }
+
+        public async Task Refresh()
+        {
+
+            // Takes a snapshot first, so images already downloaded can be reused after the list is
+            // cleared.
+            var old = documentos?.ToList();
+            // Raised before the fetch as well as after it, so listeners are told about the refresh
+            // both at its start and at its end.
+            DocumentosChanged?.Invoke(this, new EventArgs());
+
+            string errorLocal = string.Empty;
+
+            string userStrings = "{\"Conductor\":\"" + Configuracion.Id.ToString() + "\"}";
+            List<Documento> pOS = null;
+            try
+            {
+                var t = ApiHelper.Instance.ExecuteQueryType<List<Documento>>("Documentos/ObtenerDocumentos", "POST", userStrings, Configuracion.TokenWeb, false);
+                pOS = await t;
+            }
+            catch (Exception) { }
+            try
+            {
+                errorLocal = pOS == null ? "Error" : "";
+            }
+            catch (Exception) { }
+            // On failure the current list is left untouched. On success it is cleared even if the
+            // server returned no documents.
+            if (string.IsNullOrEmpty(errorLocal) && documentos != null)
+            {
+                documentos.Clear();
+                
+                if (pOS != null && pOS.Count > 0)
+                {
+                    foreach(var doc in pOS)
+                    {
+                        foreach (var id in doc.IMAGENES)
+                        {
+                            var x = old.Find(x => x.ID == doc.ID);
+
+                            ImagenDocumento? im = null;
+                            if(x != null) im =x.IMAGENES.Find(i => i.ID == id.ID);
+                            // An image is downloaded again only when it is new, was never filled
+                            // in, or has a different version; otherwise the stored data is copied
+                            // across.
+                            if(im == null || (im != null && (string.IsNullOrEmpty(im.IMAGEN) || id.VERSION != im.VERSION))) 
+                                id.IMAGEN = await ApiHelper.Instance.GetFileDoc("Documentos/ObtenerImagen", "POST", "{\"Imagen\": " + id.ID.ToString() + "}", Configuracion.TokenWeb);
+                            else
+                                id.IMAGEN = im?.IMAGEN;
+                        }
+
+                        await SQLiteDocumentsStore.Instance.AddDocumentAsync(doc);
+                    }
+                    documentos = pOS;
+                }
+            }
+            DocumentosChanged?.Invoke(this, new EventArgs());
+        }
+
+        public void Clear()
+        {
+            documentos?.Clear();
+        }
+    }
+}

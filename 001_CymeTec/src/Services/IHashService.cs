@@ -1,0 +1,11 @@
+namespace CymeTec.Services
+{
+    public interface IHashService
+    {
+        /// <summary>
+        /// Returns a hash key string used together with the SMS retriever receiver.
+        /// </summary>
+        string GenerateHashkey();
+        void StartSMSRetriverReceiver();
+    }
+}
