@@ -392,7 +392,9 @@ public partial class App : Application
         var intent = new Intent(Android.Provider.Settings.ActionLocationSourceSettings);
         intent.AddCategory(Intent.CategoryDefault);
         intent.SetFlags(ActivityFlags.NewTask);
+#if ANDROID
         Platform.CurrentActivity.StartActivityForResult(intent, 0);
+#endif
     }
 
     static async Task LoadMessages()

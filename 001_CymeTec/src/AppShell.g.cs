@@ -3,6 +3,10 @@ namespace CymeTec;
 
 public partial class AppShell : global::Microsoft.Maui.Controls.Shell
 {
+	[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
+	private global::CymeTec.AppShell MyShell;
+	[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
+	private global::Microsoft.Maui.Controls.DataTemplate miClose;
 
 	[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
 	[global::System.Diagnostics.CodeAnalysis.MemberNotNull("MyShell")]
@@ -82,6 +86,7 @@ public partial class AppShell : global::Microsoft.Maui.Controls.Shell
 		sourceGen_logoutBadge3.ContentTemplate = new global::Microsoft.Maui.Controls.DataTemplate(typeof(global::CymeTec.Pages.CartaDePortePage));
 		sourceGen_logoutBadge3.SetValue(global::CymeTec.Controls.ShellContentWithBadge.IconGlyphProperty, "\uE862");
 		sourceGen_logoutBadge3.SetBinding(global::Microsoft.Maui.Controls.BaseShellItem.IsVisibleProperty, new global::Microsoft.Maui.Controls.Binding("Permisos", converter: tienePermiso, converterParameter: "19"));
+		sourceGen_logoutBadge3.Route = "CartasDePorte";
 		closeFly.Items.Add(sourceGen_logoutBadge3);
 
 		var sourceGen_logoutBadge4 = new global::CymeTec.Controls.ShellContentWithBadge();

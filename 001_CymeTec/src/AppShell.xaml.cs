@@ -2,33 +2,10 @@ using System.Net.Http.Json;
 using Microsoft.Maui.Controls.Shapes;
 using CymeTec.Controls;
 using CymeTec.Models;
-using CymeTec.Resources.Strings;
 
 using CymeTec.Pages;
-using CymeTec.Pages.Algorithms.PageAlgorithms;
-using CymeTec.Pages.Algorithms.PageAlgorithms.Carrier.Process.Master;
-using CymeTec.Pages.Algorithms.PageAlgorithms.Carrier.Process.Operation;
-using CymeTec.Pages.Algorithms.PageAlgorithms.CommDetails;
-using CymeTec.Pages.Algorithms.PageAlgorithms.HistoricCarrierStatus.CarrierStatus;
 
-using CymeTec.Pages.Algorithms.PageAlgorithms.WorkCenter.WorkCenterMaster;
-using CymeTec.Pages.Algorithms.PageAlgorithms.WorkCenter.WorkCenterOperationQuery;
-using CymeTec.Pages.Catalogs;
-using CymeTec.Pages.Master.Image;
-using CymeTec.Pages.Master.ManualChangeReasonMaster;
-using CymeTec.Pages.Master.Users;
-using CymeTec.Pages.Master.WorkCenter;
-using CymeTec.Pages.Query.CalibrationByEquipmentID;
-using CymeTec.Pages.Query.CalibrationByEquipmentID.CalibrationStatusConfigQuery;
-using CymeTec.Pages.Query.CalibrationByEquipmentID.FixStandardConfigurationQuery;
-using CymeTec.Pages.Query.EquipmentDetailQuery;
-using CymeTec.Pages.Query.RunCarrier.CarrierQuery;
-using CymeTec.Pages.Query.RunCarrier.ProcessFixStandartQuery;
-using CymeTec.Pages.Query.WorkCenter;
-using CymeTec.Pages.Query.WorkCenter.FixStandartConfig;
-using CymeTec.PageMaster.Carrier;
 using CymeTec.Services;
-using CymeTec.Filters;
 using Microsoft.AspNetCore.SignalR.Client;
 
 using System.Collections.ObjectModel;
@@ -43,53 +20,9 @@ public partial class AppShell : Shell
 	{
 		InitializeComponent ();
 
-		// Lets bindings on the shell resolve against its own members, such as MenuGroups.
-		BindingContext = this; // <--- muy importante: contexto del ElementTemplate
-
-		// Registrar rutas para navegación con parámetros
-		Routing.RegisterRoute("CommunicationDetailsPage", typeof(CommunicationDetailsPage));
-
-
-		Routing.RegisterRoute("MasterUsers", typeof(PageUserMaster));
-		Routing.RegisterRoute("MasterWorkCenter", typeof(MasterWorkCenterPage));
-		Routing.RegisterRoute("MasterImagePage", typeof(MasterImagePage));
-		Routing.RegisterRoute("MasterManualChangeReasonPage", typeof(MasterManualChangeReasonPage));
-
-
-
-		Routing.RegisterRoute("Routing_CarrierProcessMaster", typeof(CarrierProcessMasterPage));
-		Routing.RegisterRoute("Routing_EquipmentDetailsQueryPage", typeof(EquipmentDetailsQueryPage));
-		Routing.RegisterRoute("Routing_PageAlgoritm", typeof(PageAlgoritm));
-
-		Routing.RegisterRoute("Routing_CarrierQueryPage", typeof(CarrierQueryPage));
-		Routing.RegisterRoute("Routing_ProcessConfiguracionEstandarPageViewModel", typeof(ProcessConfiguracionEstandarPage));
-		Routing.RegisterRoute("Routing_ProcessConfiguracionEstandarPageViewModelV2", typeof(ProcessConfiguracionEstandarV2PageViewModel));
-
-
-		Routing.RegisterRoute("Routing_CarrierProcessOperationPageViewModel", typeof(CarrierProcessOperationPage));
-		Routing.RegisterRoute("Routing_CarrierProcessOperationPageViewModelV2", typeof(CarrierProcessOperationPageV2));
-		// Route names taken from nameof change when the class is renamed, and every navigation
-		// string must change with them.
-		Routing.RegisterRoute(nameof(PageHistoryFormatStatus), typeof(PageHistoryFormatStatus));
-		Routing.RegisterRoute(nameof(EquipmentMaster), typeof(EquipmentMaster));
-
-		Routing.RegisterRoute(nameof(WorkCenterOperationQueryPage), typeof(WorkCenterOperationQueryPage));
-		Routing.RegisterRoute(nameof(WorkCenterFixConfigPage), typeof(WorkCenterFixConfigPage));
-
-
-		// Second route to CommunicationDetailsPage. Callers navigate by this exact spelling, so it
-		// must stay as written.
-		Routing.RegisterRoute("Routing_CummunicationDetails", typeof(CommunicationDetailsPage));
-		Routing.RegisterRoute("Routing_CalibrationByEquipmentIDPage", typeof(CalibrationByEquipmentIDPage));
-		Routing.RegisterRoute(nameof(CalibrationStatusConfigQueryPage), typeof(CalibrationStatusConfigQueryPage));
-		Routing.RegisterRoute(nameof(FixStandardConfigurationQueryPage), typeof(FixStandardConfigurationQueryPage));
-
+		// Rutas importantes fuera de la flyout
+		RegisterForShellNavigation();
 	}
-
-	/// <summary>
-	/// Get-only: fill or clear this collection in place rather than replacing it.
-	/// </summary>
-	public ObservableCollection<ShellMenuItemGroup> MenuGroups { get; } = new ObservableCollection<ShellMenuItemGroup>();
 
 	protected override void OnNavigating(ShellNavigatingEventArgs args)
     {
@@ -196,4 +129,74 @@ public partial class AppShell : Shell
 			return grid;
 		});
 	}
+
+	// Rutas importantes fuera de la flyout: el menú se enlaza al ShellViewModel del contenedor,
+	// que sigue la aparición del shell, y la ruta CartasDePorte la usa el lector QR.
+	private void RegisterForShellNavigation()
+	{
+		var vm = IPlatformApplication.Current!.Services.GetRequiredService<ViewModels.ShellViewModel>();
+		BindingContext = vm;
+		Appearing += (s, e) => vm.AppearingCommand.Execute(null);
+		Disappearing += (s, e) => vm.DisappearingCommand.Execute(null);
+	}
+
+	private object LoadFlyoutItemTemplate() => CreateMenuItemTemplate().CreateContent();
+
+	private object LoadMenuItemTemplate() => CreaPlantillaMenuItem().CreateContent();
+
+    // Plantilla de cada opción del menú: icono y título; la opción de cierre de sesión muestra su propio icono
+    private static DataTemplate CreaPlantillaMenuItem()
+    {
+        return new DataTemplate(() =>
+        {
+            // Columns are a 20-unit icon, the title, and a trailing 20-unit space. The icon stays
+            // in column 0 by default.
+            var grid = new Grid
+            {
+                Padding = new Thickness(20, 10, 0, 10),
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition(new GridLength(20)),
+                    new ColumnDefinition(GridLength.Star),
+                    new ColumnDefinition(new GridLength(20))
+                },
+                ColumnSpacing = 20
+            };
+
+            var titulo2 = new Label
+            {
+                StyleId = "_titulo2",
+                FontSize = 16,
+                VerticalOptions = LayoutOptions.Center
+            };
+            Grid.SetColumn(titulo2, 1);
+            titulo2.SetBinding(Label.TextProperty, "Text");
+            titulo2.SetDynamicResource(Label.TextColorProperty, "PrimaryTextColor");
+
+            var icono = new Label
+            {
+                FontFamily = "MaterialIcons",
+                FontSize = 18,
+                Text = "\uE8D4",
+                VerticalOptions = LayoutOptions.Center
+            };
+            // The icon's colour follows the title's, which comes from the PrimaryTextColor dynamic
+            // resource, so theme changes reach both.
+            icono.SetBinding(Label.TextColorProperty, new Binding("TextColor", source: titulo2));
+
+            // "Text" binds to the menu item's title, not the label's own text. Only an exact
+            // "Cerrar sesión" swaps in the sign-out glyph, so renaming that item loses it.
+            var cierreSesion = new DataTrigger(typeof(Label))
+            {
+                Binding = new Binding("Text"),
+                Value = "Cerrar sesión"
+            };
+            cierreSesion.Setters.Add(new Setter { Property = Label.TextProperty, Value = "\uE879" });
+            icono.Triggers.Add(cierreSesion);
+
+            grid.Children.Add(icono);
+            grid.Children.Add(titulo2);
+            return grid;
+        });
+    }
 }

@@ -2,7 +2,6 @@ using System;
 using Android.App;
 using Android.OS;
 using AndroidX.Activity;
-using CymeTec.MAUI;
 
 namespace CymeTec
 {

@@ -6,7 +6,6 @@ using Android.OS;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
-using CymeTec.MAUI.Models;
 using Android.Views;
 using Android.Widget;
 using Android.Graphics;
@@ -60,105 +59,38 @@ namespace CymeTec
                 this.Intent = intent;   // reemplaza el intent que se usará en el próximo OnCreate/OnResume
             }
         }
+        public static MainActivity Instance { get; private set; }
+        public static Context Context { get; private set; }
+
         protected override void OnCreate(Bundle? savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            Instance = this;
+            Context = this;
+            OnBackPressedDispatcher.AddCallback(this, new BackPress(this));
 
-            // HandleIntent only queues navigation, which waits for Shell, so it can run before
-            // Platform.Init.
-            HandleIntent(Intent);
-
+#if ANDROID
             Platform.Init(this, savedInstanceState);
-            // Posting defers the subscription until MAUI has had a chance to create the window.
-            // There is only one retry, and if there is still no window, no Created handler is
-            // attached.
-            new Handler(Looper.MainLooper).Post(() =>
-            {
-                if (App.Current.Windows.Count > 0)
-                {
-                    App.Current.Windows[0].Created += OnWindowCreated;
-                }
-                else
-                {
-                    // la ventana aún no existe → vuelve al final de la cola
-                    new Handler(Looper.MainLooper).Post(() =>
-                    {
-                        if (App.Current.Windows.Count > 0)
-                            App.Current.Windows[0].Created += OnWindowCreated;
-                    });
-                }
-            });      
-        }
-        private void OnWindowCreated(object? sender, EventArgs e)
-        {
-            IMainPage objMainPage = default;
-
-
-            IWindow window = (IWindow)sender!;
-            // Unsubscribing makes this handler run once per window.
-            window.Created -= OnWindowCreated;
-            if (window.Page is IMainPage mainPage)
-            {
-                objMainPage = mainPage;
-                // Resetting the flag makes any pending notification count as unhandled for this
-                // pass.
-                mainPage.NotificacionGestionada=false;
-            }
-            CMauiApplication.Current.SetCurrentActivity(this);
-            // Notifications are processed only while online. Otherwise the intent stays in Intent
-            // for a later OnResume.
-            if (App.Current.SemaforoOnline == App.Semaforo.ON)
-            {
-
-                AndroidToast.avisoToast(this, "Notificación - OnWindowCreated");
-                if (objMainPage is not null && !objMainPage.NotificacionGestionada)
-                {
-                    CymeTec.Services.Notificaciones.GestionNotificacion(Intent, "init");
-                }
-            }
+#endif
         }
         protected override void OnStart()
         {
             base.OnStart();
-            AndroidToast.avisoToast(this, "Activity  - OnStart");
         }
         protected override void OnResume()
         {
             base.OnResume();
-            AndroidToast.avisoToast(this, "Activity  - OnResume (al abrir la app)");  
-            IMainPage objMainPage = default;
-            // This requires at least one window. Removing the Created handler here means a resume
-            // that arrives first takes over handling of the notification.
-            IWindow window = (IWindow)App.Current.Windows[0];
-            window.Created -= OnWindowCreated;
-            if (window.Page is IMainPage mainPage)
-            {
-                objMainPage = mainPage;
-                mainPage.NotificacionGestionada = false;
-            }
-            CMauiApplication.Current.SetCurrentActivity(this);
-
-            if (App.Current.SemaforoOnline == App.Semaforo.ON)
-            {
-                if (objMainPage is not null && !objMainPage.NotificacionGestionada)
-                {
-                    CymeTec.Services.Notificaciones.GestionNotificacion(Intent, "init");
-                }
-            }
         }
         protected override void OnPause()
         {
             base.OnPause();
-            AndroidToast.avisoToast(this, "Activity  - OnPause");
         }
         protected override void OnStop()
         {
             base.OnStop();
-            AndroidToast.avisoToast(this, "Activity  - OnStop");
         }
         public override void OnBackPressed()
         {
-            AndroidToast.avisoToast(this, "OnBackPressed by SO");
             base.OnBackPressed();
         }
         private void CreateNotificationChannel()
@@ -210,35 +142,6 @@ namespace CymeTec
         protected override void OnDestroy()
         {
             base.OnDestroy();
-        }
-        private void HandleIntent(Intent? intent)
-        {
-            var data = intent?.Data;            // "cymetec://muestrapedido/…"
-            // Only intents that carry data, have action SHOW_MAP and a non-empty questId reach the
-            // navigation step.
-            if (data is null) return;
-
-            //--- El ? al final del intent es para indicar que intent es posible que esté null
-
-            if (intent?.Action != "SHOW_MAP")
-                return;
-            
-            var questId = intent.GetStringExtra("questId");
-            if (string.IsNullOrEmpty(questId))
-                return;
-
-            // This runs off the UI thread and polls every 50 ms with no timeout until the Shell
-            // exists.
-            Task.Run(async () =>
-            {
-                // Espere a que el Shell haya terminado de inicializarse
-                while (Shell.Current == null)
-                    await Task.Delay(50);
-
-                // The "///" route replaces the navigation stack. For example, questId "123" gives
-                // "///QuestMapPage?numPedido=123".
-                await Shell.Current.CurrentPage.GoToAsync($"///QuestMapPage?numPedido={questId}");
-            }); 
         }
     }
 

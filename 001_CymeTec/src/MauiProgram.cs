@@ -6,7 +6,9 @@ using CymeTec.Services;
 using CymeTec.ViewModels;
 
 using Microsoft.Extensions.Configuration;
+#if ANDROID
 using Microsoft.Maui.Controls.Compatibility.Platform.Android;
+#endif
 using Microsoft.Maui.LifecycleEvents;
 
 using OxyPlot.Maui.Skia;
@@ -39,32 +41,44 @@ public static class MauiProgram
                 fonts.AddFont("OpenSans-Regular.ttf", "OpenSansRegular");
             });
 
+        // Servidores de control (test y producción) del archivo de ajustes que viaja con la app.
+        using (var ajustes = typeof(MauiProgram).Assembly.GetManifestResourceStream("CymeTec.appsettings.json")!)
+            builder.Configuration.AddJsonStream(ajustes);
+        Models.Configuracion.Ajustes = builder.Configuration;
 
         // The same white background tint is applied to Entry, Picker and Editor so their native
         // Android controls look alike.
         Microsoft.Maui.Handlers.EntryHandler.Mapper.AppendToMapping("NoUnderline", (h, v) =>
         {
+#if ANDROID
             h.PlatformView.BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Colors.White.ToAndroid());
+#endif
         });
 
         Microsoft.Maui.Handlers.PickerHandler.Mapper.AppendToMapping("NoUnderline", (h, v) =>
         {
+#if ANDROID
             h.PlatformView.BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Colors.White.ToAndroid());
+#endif
         });
 
         Microsoft.Maui.Handlers.EditorHandler.Mapper.AppendToMapping("NoUnderline", (h, v) =>
         {
+#if ANDROID
             h.PlatformView.BackgroundTintList = Android.Content.Res.ColorStateList.ValueOf(Colors.White.ToAndroid());
+#endif
         });
 
         // Lets the WebView load local PDF files through JavaScript and file URLs, while file URLs
         // still get no universal cross-origin access.
         Microsoft.Maui.Handlers.WebViewHandler.Mapper.AppendToMapping("AccessPdf", (handler, view) =>
         {
+#if ANDROID
             handler.PlatformView.Settings.JavaScriptEnabled = true;
             handler.PlatformView.Settings.AllowFileAccess = true;
             handler.PlatformView.Settings.AllowFileAccessFromFileURLs = true;
             handler.PlatformView.Settings.AllowUniversalAccessFromFileURLs = false;
+#endif
         });
 
         builder.Services.AddSingleton<IApplicationPermission, ApplicationPermission>();

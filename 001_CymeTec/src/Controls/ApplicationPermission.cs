@@ -8,6 +8,7 @@ namespace CymeTec.Controls
     /// </summary>
     internal class ApplicationPermission : Permissions.BasePlatformPermission, IApplicationPermission
     {
+#if ANDROID
         public override (string androidPermission, bool isRuntime)[] RequiredPermissions
         {
             get
@@ -25,5 +26,6 @@ namespace CymeTec.Controls
                 return result.ToArray();
             }
         }
+#endif
     }
 }

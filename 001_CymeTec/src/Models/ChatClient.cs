@@ -101,7 +101,7 @@ namespace CymeTec.Models
                     {
                         try
                         {
-                            _ = App.BorrarConfiguracion(false, false);
+                            App.BorrarConfiguracion(false, false);
                         }
                         catch (Exception)
                         {
@@ -139,7 +139,7 @@ namespace CymeTec.Models
                 await hubConnection.InvokeAsync("SendAck", ackmessage);
             });
 
-            hubConnection?.On("DeleteConfiguration", () => _ = App.BorrarConfiguracion(false, false));
+            hubConnection?.On("DeleteConfiguration", () => App.BorrarConfiguracion(false, false));
 
             hubConnection?.On<int, string, string>("ResetPassword", async (id, password, texto) =>
             {

@@ -7,7 +7,6 @@ using Android.Util;
 using Android.Webkit;
 using CymeTec.Helpers;
 using CymeTec.Models;
-using CymeTec.MAUI;
 using Microsoft.Maui.Storage;
 using Thread = System.Threading.Thread;
 

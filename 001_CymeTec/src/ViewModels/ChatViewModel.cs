@@ -144,6 +144,11 @@ namespace CymeTec.ViewModels
             
         }
         [RelayCommand]
+        private async Task MarkAsRead(Message msg)
+        {
+            await DataStoreMensaje.Instance.MarcarComoLeido(msg);
+        }
+        [RelayCommand]
         private void Inicializar()
         {
             Mensajes = new ObservableCollection<Message>(DataStoreMensaje.Instance.Mensajes);

@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.Input;
 using CymeTec.Models;
 using CymeTec.Services;
 using CymeTec.Services.EventsArgs;
-using CymeTec.Utils;
 using Microsoft.Maui.ApplicationModel;
 using OxyPlot;
 using OxyPlot.Axes;

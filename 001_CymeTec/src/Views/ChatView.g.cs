@@ -9,6 +9,15 @@ namespace CymeTec.Views {
 
     public partial class ChatView : ContentView {
 
+        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
+        private Label Ref;
+        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
+        private CollectionView MessagesView;
+        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
+        private Entry messageEntry;
+        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
+        private Button sendButton;
+
         private object FindStaticResource(string key) {
             if (Resources != null && Resources.TryGetValue(key, out var value))
                 return value;
@@ -17,7 +26,9 @@ namespace CymeTec.Views {
             return null;
         }
 
-        private object LoadSentMessageTemplate() {
+        private object LoadRecibidoTemplate() => new MensajeRecibidoView();
+
+        private object LoadEnviadoTemplate() {
             var swipeView = new SwipeView {
                 Margin = new Thickness(20.0, 0, 0, 0),
                 HorizontalOptions = LayoutOptions.FillAndExpand

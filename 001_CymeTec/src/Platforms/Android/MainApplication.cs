@@ -1,0 +1,10 @@
+using Android.App;
+
+namespace CymeTec
+{
+    [Application]
+    public class MainApplication : MauiApplication
+    {
+        protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp();
+    }
+}

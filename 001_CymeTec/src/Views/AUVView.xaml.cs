@@ -1,0 +1,9 @@
+namespace CymeTec.Views;
+
+public partial class AUVView : ContentView
+{
+    public AUVView()
+    {
+        InitializeComponent();
+    }
+}

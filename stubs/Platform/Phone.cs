@@ -1,0 +1,448 @@
+// The phone stand-in: the device runtime that Android gives a MAUI app, for a machine with no phone
+// and no screen. It plays the UI thread, installs MAUI Essentials for this phone (files and
+// preferences under a data folder, app and device info, connectivity, GPS, launcher, browser,
+// clipboard, speech), grants runtime permissions, answers alerts from the caller's queued choices,
+// gives the application, window and pages plain handlers, and prints what a user would see
+// (pages, alerts, toasts, popups, notifications, opened files and addresses).
+// The person or test holding the phone sets the GPS position, shows the camera a code, sets the
+// finger, delivers an SMS and taps notifications.
+// The data folder is the environment variable PHONE_DATA (default: ~/.cymetec-phone).
+using System.Collections.Concurrent;
+using System.Reflection;
+using System.Text.Json;
+using Microsoft.Maui.Controls.Internals;
+using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Handlers;
+
+namespace Stubs;
+
+public static partial class Phone
+{
+    static UiLoop ui;
+    static readonly List<string> screen = new();
+    static readonly ConcurrentQueue<object> answers = new();
+    static readonly Dictionary<int, string> notifications = new();
+    static TaskCompletionSource<string> ended = new(TaskCreationOptions.RunContinuationsAsynchronously);
+
+    public static string DataRoot { get; private set; }
+
+    /// <summary>Everything the user has seen, oldest first, as "kind: text".</summary>
+    public static IReadOnlyList<string> Screen { get { lock (screen) return screen.ToList(); } }
+
+    public static event Action<string, string> Shown;
+
+    /// <summary>The fingerprint: null none enrolled, true the finger is accepted, false it is not.</summary>
+    public static bool? Finger { get; set; } = true;
+
+    public static ZXing.Net.Maui.Controls.CameraBarcodeReaderView Camera { get; internal set; }
+
+    public static bool SmsRetrieverStarted { get; internal set; }
+
+    public static List<CommunityToolkit.Maui.Views.Popup> Popups { get; } = new();
+
+    /// <summary>Ends when the app quits (Application.Quit or the process is killed).</summary>
+    public static Task<string> Ended => ended.Task;
+
+    public static IMauiContext Context { get; private set; }
+
+    public static void Boot()
+    {
+        DataRoot = Environment.GetEnvironmentVariable("PHONE_DATA")
+            ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".cymetec-phone");
+        Directory.CreateDirectory(DataRoot);
+        if (ui != null)
+        {
+            Reset();
+            return;
+        }
+        ui = new UiLoop();
+        var dispatcher = new PhoneDispatcher(ui);
+        DispatcherProvider.SetCurrent(new PhoneDispatcherProvider(dispatcher));
+        typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)!
+            .Invoke(null, new object[] { (Func<bool>)(() => ui.IsCurrent), (Action<Action>)(a => ui.Post(_ => a(), null)) });
+        Essentials.Install();
+        Permissions.Grant();
+        DependencyService.Register<IFontNamedSizeService, PhoneFontSizes>();
+        Reset();
+    }
+
+    /// <summary>The named font sizes of Android, in device-independent units.</summary>
+    sealed class PhoneFontSizes : IFontNamedSizeService
+    {
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+        {
+            NamedSize.Micro => 10,
+            NamedSize.Small => 14,
+            NamedSize.Medium => 17,
+            NamedSize.Large => 22,
+            NamedSize.Body => 16,
+            NamedSize.Header => 14,
+            NamedSize.Title => 24,
+            NamedSize.Subtitle => 16,
+            NamedSize.Caption => 12,
+            _ => 14
+        };
+    }
+
+    /// <summary>A new life of the app: the screen, queued answers and notifications start empty.</summary>
+    public static void Reset()
+    {
+        lock (screen) screen.Clear();
+        answers.Clear();
+        lock (notifications) notifications.Clear();
+        Popups.Clear();
+        Camera = null;
+        SmsRetrieverStarted = false;
+        Finger = true;
+        Position = null;
+        Android.App.Service.Reset();
+        lock (receivers) receivers.Clear();
+        ((Plugin.Firebase.CloudMessaging.CrossFirebaseCloudMessaging)Plugin.Firebase.CloudMessaging.CrossFirebaseCloudMessaging.Current).ClearHandlers();
+        Essentials.TrackVersion();
+        ended = new(TaskCreationOptions.RunContinuationsAsynchronously);
+    }
+
+    public static void Show(string kind, string text)
+    {
+        lock (screen) screen.Add($"{kind}: {text}");
+        if (Environment.GetEnvironmentVariable("PHONE_QUIET") == null)
+            Console.WriteLine($"[phone] {kind}: {text}");
+        Shown?.Invoke(kind, text);
+    }
+
+    public static void Log(string text) => Show("log", text);
+
+    public static void Quit(string reason)
+    {
+        Show("app", "cerrada (" + reason + ")");
+        ended.TrySetResult(reason);
+    }
+
+    /// <summary>Runs work off the UI thread, as a background thread of the phone.</summary>
+    public static void Run(Action action) => Task.Run(() =>
+    {
+        try { action(); }
+        catch (Exception e) { Show("error", e.Message); }
+    });
+
+    public static Task OnUi(Action action) => OnUi(() => { action(); return Task.FromResult(0); });
+
+    public static Task OnUi(Func<Task> action) => OnUi(async () => { await action(); return 0; });
+
+    public static Task<T> OnUi<T>(Func<Task<T>> action)
+    {
+        var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        ui.Post(async _ =>
+        {
+            try { done.SetResult(await action()); }
+            catch (Exception e) { done.SetException(e); }
+        }, null);
+        return done.Task;
+    }
+
+    // ---- alerts: the person answers with queued choices (true/false, a button text, a typed text)
+
+    public static void Answer(object choice) => answers.Enqueue(choice);
+
+    static object NextAnswer(object none) => answers.TryDequeue(out var a) ? a : none;
+
+    internal static Task<bool> Alert(Page page, AlertArguments a)
+    {
+        Show("alerta", $"{a.Title} {a.Message} [{a.Accept}/{a.Cancel}]".Trim());
+        var answer = a.Accept == null ? false : NextAnswer(false);
+        return Task.FromResult(answer is bool b ? b : Equals(answer, a.Accept));
+    }
+
+    internal static Task<string> ActionSheet(Page page, ActionSheetArguments a)
+    {
+        Show("opciones", $"{a.Title} [{string.Join("/", a.Buttons)}]");
+        return Task.FromResult(NextAnswer(a.Cancel) as string);
+    }
+
+    internal static Task<string> Prompt(Page page, PromptArguments a)
+    {
+        Show("pregunta", $"{a.Title} {a.Message}");
+        return Task.FromResult(NextAnswer(null) as string);
+    }
+
+    // ---- popups, camera, notifications, SMS
+
+    internal static void OpenPopup(CommunityToolkit.Maui.Views.Popup popup)
+    {
+        Popups.Add(popup);
+        Show("popup", popup.GetType().Name);
+    }
+
+    internal static void ClosePopup(CommunityToolkit.Maui.Views.Popup popup)
+    {
+        if (Popups.Remove(popup))
+            Show("popup", popup.GetType().Name + " cerrado");
+    }
+
+    /// <summary>Holds a code in front of the camera; true when the camera read it.</summary>
+    public static Task<bool> ShowToCamera(string code) => OnUi(() => Task.FromResult(Camera?.See(code) == true));
+
+    internal static void Notify(int id, string text)
+    {
+        lock (notifications)
+        {
+            if (text == null ? !notifications.Remove(id) : notifications.TryGetValue(id, out var old) && old == text)
+                return;
+            if (text != null)
+                notifications[id] = text;
+        }
+        Show("notificación", text ?? $"#{id} quitada");
+    }
+
+    public static IReadOnlyDictionary<int, string> Notifications { get { lock (notifications) return new Dictionary<int, string>(notifications); } }
+
+    /// <summary>The user taps a push notification that carries this data.</summary>
+    public static Task TapNotification(string title, IDictionary<string, string> data) => OnUi(() =>
+        ((Plugin.Firebase.CloudMessaging.CrossFirebaseCloudMessaging)Plugin.Firebase.CloudMessaging.CrossFirebaseCloudMessaging.Current)
+            .OnTapped(new Plugin.Firebase.CloudMessaging.FCMNotification(title, null, data)));
+
+    static readonly List<(Android.Content.BroadcastReceiver, Android.Content.IntentFilter)> receivers = new();
+
+    internal static void RegisterReceiver(Android.Content.BroadcastReceiver receiver, Android.Content.IntentFilter filter)
+    {
+        lock (receivers) receivers.Add((receiver, filter));
+    }
+
+    /// <summary>
+    /// An SMS arrives. While the app listens with the SMS Retriever, it goes to every receiver for
+    /// SMS_RETRIEVED: those registered at run time and those the app declares ([BroadcastReceiver]).
+    /// </summary>
+    public static Task<bool> DeliverSms(string text)
+    {
+        Show("sms", text);
+        if (!SmsRetrieverStarted)
+            return Task.FromResult(false);
+        const string action = Android.Gms.Auth.Api.Phone.SmsRetriever.SmsRetrievedAction;
+        var extras = new Android.OS.Bundle();
+        extras.Put(Android.Gms.Auth.Api.Phone.SmsRetriever.ExtraStatus, new Android.Gms.Common.Apis.Statuses(Android.Gms.Common.Apis.CommonStatusCodes.Success));
+        extras.PutString(Android.Gms.Auth.Api.Phone.SmsRetriever.ExtraSmsMessage, text);
+        var intent = new Android.Content.Intent(action) { Extras = extras };
+        List<Android.Content.BroadcastReceiver> targets;
+        lock (receivers)
+            targets = receivers.Where(r => r.Item2.Actions.Contains(action)).Select(r => r.Item1).ToList();
+        targets.AddRange(AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeTypes)
+            .Where(t => typeof(Android.Content.BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract
+                && t.GetCustomAttributes<Android.App.IntentFilterAttribute>().Any(f => f.Actions.Contains(action)))
+            .Select(t => (Android.Content.BroadcastReceiver)Activator.CreateInstance(t)));
+        return OnUi(() =>
+        {
+            foreach (var r in targets)
+                r.OnReceive(Android.App.Application.Context, intent);
+            return Task.FromResult(targets.Count > 0);
+        });
+    }
+
+    static IEnumerable<Type> SafeTypes(Assembly a)
+    {
+        try { return a.GetTypes(); }
+        catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
+    }
+
+    // ---- the host: application, window and pages get plain handlers
+
+    internal static void AttachApplication(IApplication application, IServiceProvider services)
+    {
+        Context = new MauiContext(new PhoneServices(services));
+        var handler = new PlainElementHandler();
+        handler.SetMauiContext(Context);
+        ((Element)application).Handler = handler;
+    }
+
+    internal static Window OpenWindow(IApplication application)
+    {
+        var window = (Window)application.CreateWindow(new ActivationState(Context));
+        var handler = new PlainElementHandler();
+        handler.SetMauiContext(Context);
+        window.Handler = handler;
+        window.PropertyChanged += (s, e) =>
+        {
+            if (e.PropertyName == nameof(Window.Page))
+                Attach(window.Page);
+        };
+        Attach(window.Page);
+        ((IWindow)window).Created();
+        ((IWindow)window).Activated();
+        return window;
+    }
+
+    /// <summary>The page the user sees now: the window's page, or the shell's current page.</summary>
+    public static Page CurrentPage
+    {
+        get
+        {
+            var page = Application.Current?.Windows.FirstOrDefault()?.Page;
+            return page is Shell shell ? shell.CurrentPage ?? shell : page;
+        }
+    }
+
+    static void Attach(Page page)
+    {
+        if (page == null)
+            return;
+        SetHandler(page);
+        if (page is Shell shell)
+        {
+            shell.Navigated -= OnShellNavigated;
+            shell.Navigated += OnShellNavigated;
+            if (shell.CurrentPage != null)
+                SetHandler(shell.CurrentPage);
+        }
+        Show("página", (page as Shell)?.CurrentPage?.GetType().Name ?? page.GetType().Name);
+    }
+
+    static void OnShellNavigated(object sender, ShellNavigatedEventArgs e)
+    {
+        var shell = (Shell)sender;
+        if (shell.CurrentPage != null)
+        {
+            SetHandler(shell.CurrentPage);
+            Show("página", shell.CurrentPage.GetType().Name + " " + e.Current?.Location);
+        }
+    }
+
+    static void SetHandler(VisualElement element)
+    {
+        if (element.Handler != null)
+            return;
+        var handler = new PlainViewHandler();
+        handler.SetMauiContext(Context);
+        element.Handler = handler;
+    }
+
+    sealed class PlainElementHandler : ElementHandler<IElement, object>
+    {
+        public PlainElementHandler() : base(new PropertyMapper<IElement, PlainElementHandler>(),
+            new CommandMapper<IElement, PlainElementHandler> { ["Terminate"] = (h, v, a) => Quit("Application.Quit") })
+        {
+        }
+
+        protected override object CreatePlatformElement() => new();
+    }
+
+    sealed class PlainViewHandler : ViewHandler<IView, object>
+    {
+        public PlainViewHandler() : base(new PropertyMapper<IView, PlainViewHandler>())
+        {
+        }
+
+        protected override object CreatePlatformView() => new();
+    }
+
+    /// <summary>The app's services, plus the alert delegates that MAUI asks the platform for.</summary>
+    sealed class PhoneServices(IServiceProvider inner) : IServiceProvider, IKeyedServiceProvider
+    {
+        public object GetService(Type serviceType) => inner.GetService(serviceType);
+
+        public object GetKeyedService(Type serviceType, object serviceKey) => serviceKey switch
+        {
+            "Microsoft.Maui.Controls.DisplayAlert" when serviceType == typeof(Func<Page, AlertArguments, Task<bool>>) =>
+                (Func<Page, AlertArguments, Task<bool>>)Alert,
+            "Microsoft.Maui.Controls.DisplayActionSheet" when serviceType == typeof(Func<Page, ActionSheetArguments, Task<string>>) =>
+                (Func<Page, ActionSheetArguments, Task<string>>)ActionSheet,
+            "Microsoft.Maui.Controls.DisplayPrompt" when serviceType == typeof(Func<Page, PromptArguments, Task<string>>) =>
+                (Func<Page, PromptArguments, Task<string>>)Prompt,
+            _ => (inner as IKeyedServiceProvider)?.GetKeyedService(serviceType, serviceKey)
+        };
+
+        public object GetRequiredKeyedService(Type serviceType, object serviceKey) =>
+            GetKeyedService(serviceType, serviceKey) ?? throw new InvalidOperationException($"No service {serviceType} {serviceKey}");
+    }
+
+    // ---- the UI thread
+
+    sealed class UiLoop : SynchronizationContext
+    {
+        readonly BlockingCollection<(SendOrPostCallback, object)> queue = new();
+        readonly Thread thread;
+
+        public UiLoop()
+        {
+            thread = new Thread(Loop) { IsBackground = true, Name = "UI" };
+            thread.Start();
+        }
+
+        public bool IsCurrent => Thread.CurrentThread == thread;
+
+        void Loop()
+        {
+            SetSynchronizationContext(this);
+            foreach (var (callback, state) in queue.GetConsumingEnumerable())
+            {
+                try { callback(state); }
+                catch (Exception e) { Show("error", e.ToString()); }
+            }
+        }
+
+        public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (IsCurrent)
+            {
+                d(state);
+                return;
+            }
+            using var done = new ManualResetEventSlim();
+            Post(s => { try { d(s); } finally { done.Set(); } }, state);
+            done.Wait();
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
+    }
+
+    sealed class PhoneDispatcher(UiLoop loop) : IDispatcher
+    {
+        public bool IsDispatchRequired => !loop.IsCurrent;
+
+        public bool Dispatch(Action action)
+        {
+            loop.Post(_ => action(), null);
+            return true;
+        }
+
+        public bool DispatchDelayed(TimeSpan delay, Action action)
+        {
+            _ = Task.Delay(delay).ContinueWith(_ => Dispatch(action));
+            return true;
+        }
+
+        public IDispatcherTimer CreateTimer() => new PhoneTimer(this);
+    }
+
+    sealed class PhoneTimer(PhoneDispatcher dispatcher) : IDispatcherTimer
+    {
+        Timer timer;
+
+        public TimeSpan Interval { get; set; }
+        public bool IsRepeating { get; set; } = true;
+        public bool IsRunning => timer != null;
+        public event EventHandler Tick;
+
+        public void Start()
+        {
+            Stop();
+            timer = new Timer(_ => dispatcher.Dispatch(() =>
+            {
+                if (!IsRepeating)
+                    Stop();
+                Tick?.Invoke(this, EventArgs.Empty);
+            }), null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
+        }
+
+        public void Stop()
+        {
+            timer?.Dispose();
+            timer = null;
+        }
+    }
+
+    sealed class PhoneDispatcherProvider(IDispatcher dispatcher) : IDispatcherProvider
+    {
+        public IDispatcher GetForCurrentThread() => dispatcher;
+    }
+}
