@@ -50,6 +50,8 @@ public static partial class Phone
         DataRoot = Environment.GetEnvironmentVariable("PHONE_DATA")
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".cymetec-phone");
         Directory.CreateDirectory(DataRoot);
+        Finger = true;
+        Position = null;
         if (ui != null)
         {
             Reset();
@@ -93,8 +95,6 @@ public static partial class Phone
         Popups.Clear();
         Camera = null;
         SmsRetrieverStarted = false;
-        Finger = true;
-        Position = null;
         Android.App.Service.Reset();
         lock (receivers) receivers.Clear();
         ((Plugin.Firebase.CloudMessaging.CrossFirebaseCloudMessaging)Plugin.Firebase.CloudMessaging.CrossFirebaseCloudMessaging.Current).ClearHandlers();
@@ -259,14 +259,20 @@ public static partial class Phone
         var handler = new PlainElementHandler();
         handler.SetMauiContext(Context);
         window.Handler = handler;
+        var shown = window.Page;
         window.PropertyChanged += (s, e) =>
         {
-            if (e.PropertyName == nameof(Window.Page))
-                Attach(window.Page);
+            if (e.PropertyName != nameof(Window.Page) || window.Page == shown)
+                return;
+            shown?.SendDisappearing();
+            shown = window.Page;
+            Attach(shown);
+            shown?.SendAppearing();
         };
         Attach(window.Page);
         ((IWindow)window).Created();
         ((IWindow)window).Activated();
+        window.Page?.SendAppearing();
         return window;
     }
 

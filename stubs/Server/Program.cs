@@ -24,6 +24,14 @@ namespace ControlServer
             builder.Services.AddSignalR();
             builder.Services.AddSingleton<Control>();
             var app = builder.Build();
+            // A server taken down by the operator answers nothing to the phones.
+            app.Use(async (context, next) =>
+            {
+                if (!context.RequestServices.GetRequiredService<Control>().EnLinea && !context.Request.Path.StartsWithSegments("/control"))
+                    context.Response.StatusCode = StatusCodes.Status503ServiceUnavailable;
+                else
+                    await next();
+            });
             app.MapHub<ControlHub>("/chathub");
             Api.Map(app);
             Operador.Map(app);

@@ -37,14 +37,24 @@ public class Telefono : IAsyncLifetime
     /// <summary>A new install on a fresh data folder: nothing of an earlier app survives.</summary>
     public static async Task Instalar()
     {
-        if (Application.Current != null)
-            await Phone.OnUi(async () => await Services.DataStoreMensaje.Instance.Desconectar());
+        await Cerrar();
         var carpeta = Path.Combine(Path.GetTempPath(), "cymetec-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("PHONE_DATA", carpeta);
         Environment.SetEnvironmentVariable("PHONE_QUIET", "1");
         Phone.Boot();
-        Phone.Reset();
         Olvidar();
+    }
+
+    /// <summary>The app's process ends: its connection to the hub goes with it, even one still starting.</summary>
+    static async Task Cerrar()
+    {
+        var campo = typeof(Models.ChatClient).GetField("hubConnection", BindingFlags.Static | BindingFlags.NonPublic);
+        if (campo.GetValue(null) is Microsoft.AspNetCore.SignalR.Client.HubConnection conexion)
+        {
+            campo.SetValue(null, null);
+            await conexion.DisposeAsync();
+        }
+        await Task.Delay(200);
     }
 
     /// <summary>The app's process-wide state goes with the process on a phone: singletons, static events, the hub connection.</summary>
@@ -74,7 +84,7 @@ public class Telefono : IAsyncLifetime
     /// <summary>The app is closed and started again on the same data.</summary>
     public static async Task Reiniciar()
     {
-        await Phone.OnUi(async () => await Services.DataStoreMensaje.Instance.Desconectar());
+        await Cerrar();
         Olvidar();
         await Arrancar();
     }
@@ -95,7 +105,9 @@ public class Telefono : IAsyncLifetime
         while (!await Phone.OnUi(() => Task.FromResult(condicion())))
         {
             if (DateTime.Now > limite)
-                throw new TimeoutException("No se vio " + que + ". Pantalla:\n" + string.Join("\n", Phone.Screen.TakeLast(15)));
+                throw new TimeoutException("No se vio " + que + ". Pantalla:\n" + string.Join("\n", Phone.Screen.TakeLast(15))
+                    + $"\nhub conectado: {await EnUi(() => Models.ChatClient.IsConnected)}, GUID {await EnUi(() => Configuracion.GUID)}; servidor: "
+                    + string.Join(", ", Control.Equipos.Values.Where(e => e.ConnectionId != null).Select(e => e.GUID)));
             await Task.Delay(100);
         }
     }
@@ -121,33 +133,58 @@ public class Telefono : IAsyncLifetime
 
     public static Equipo Equipo(string guid) => Control.Equipos[guid];
 
-    /// <summary>
-    /// The user registers on RegisterPage, the server's SMS confirms the code, and the server's
-    /// parameters arrive: the app shows the shell. Returns the phone's GUID.
-    /// </summary>
-    public static async Task<string> InstalarConCuenta(string permisos = "1,3,7,12,15,17,19", string clave = "1234")
+    /// <summary>The user fills RegisterPage and taps "Registrar".</summary>
+    public static async Task<ViewModels.AboutViewModel> LlenarRegistro(string nombre, string apellido, string prefijo, string numero)
+    {
+        var registro = await EsperarPagina<Pages.RegisterPage>();
+        return await EnUi(() =>
+        {
+            var vm = (ViewModels.AboutViewModel)registro.BindingContext;
+            vm.Nombre = nombre;
+            vm.Apellido = apellido;
+            vm.Compania = 1;
+            vm.Prefijo = prefijo;
+            vm.Numero = numero;
+            vm.RegistrarCommand.Execute(null);
+            return vm;
+        });
+    }
+
+    /// <summary>A fresh install registered with the server, waiting for the code: returns the server's record.</summary>
+    public static async Task<Equipo> Registrar(string permisos, string clave)
     {
         await Instalar();
         await Arrancar();
-        var registro = await EsperarPagina<Pages.RegisterPage>();
         var celular = "11" + Random.Shared.Next(10000000, 99999999);
-        await EnUi(() =>
-        {
-            var vm = (ViewModels.AboutViewModel)registro.BindingContext;
-            vm.Nombre = "Juan";
-            vm.Apellido = "Pérez";
-            vm.Compania = 1;
-            vm.Prefijo = celular[..2];
-            vm.Numero = celular[2..];
-            vm.RegistrarCommand.Execute(false);
-        });
+        await LlenarRegistro("Juan", "Pérez", celular[..2], celular[2..]);
         await EsperarPagina<Pages.ConfirmationPage>();
         var equipo = Control.Equipos.Values.Single(e => e.Celular == celular);
         equipo.Parametros["Permisos"] = permisos;
         equipo.Parametros["Clave"] = clave;
-        await Phone.DeliverSms(Control.SmsEnviados.Last(s => s.Celular == celular).Texto);
+        await Esperar(() => equipo.ConnectionId != null, 20, "la conexión al hub");
+        await Operar("codigo", new { equipo = equipo.GUID });
+        return equipo;
+    }
+
+    /// <summary>
+    /// The user registers, the server's SMS confirms the code and the server's parameters arrive:
+    /// the app shows the shell. Returns the phone's GUID.
+    /// </summary>
+    public static async Task<string> InstalarConCuenta(string permisos = "1,3,7,12,15,17,19", string clave = "1234")
+    {
+        var equipo = await Registrar(permisos, clave);
+        await Phone.DeliverSms(Control.SmsEnviados.Last(s => s.Celular == equipo.Celular).Texto);
         await EsperarPagina<AppShell>(30);
         await Esperar(() => Configuracion.Permisos == permisos, 20, "los permisos del servidor");
         return equipo.GUID;
     }
+
+    /// <summary>The user taps a button.</summary>
+    public static Task Tocar(Button boton) => EnUi(() => boton.SendClicked());
+
+    /// <summary>A page's handler of a tap or click, as the view calls it.</summary>
+    public static Task Tocar(object pagina, string manejador) => EnUi(() =>
+        pagina.GetType().GetMethod(manejador, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)!.Invoke(pagina, new object[] { null, EventArgs.Empty }));
+
+    public static Task Escribir(Entry entrada, string texto) => EnUi(() => entrada.Text = texto);
 }

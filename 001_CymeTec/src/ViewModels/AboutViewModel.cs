@@ -106,7 +106,8 @@ namespace CymeTec.ViewModels
         [RelayCommand]
         public async Task Registrar(bool? again = false)
         {
-            if (!Habilitado())
+            // Registering again reuses the saved values, so the empty form does not stop it.
+            if (!(again ?? false) && !Habilitado())
                 return;
             if (EsGoogle(again))
             {
@@ -122,6 +123,7 @@ namespace CymeTec.ViewModels
                 Configuracion.Nombre = "";
                 Configuracion.Celular = "1111555555";
                 await App.CargarPage();
+                return;
             }
             // Inputs and the button stay disabled while the request runs so the form cannot be
             // changed or sent twice.
