@@ -94,6 +94,7 @@ public static partial class Phone
         lock (notifications) notifications.Clear();
         Popups.Clear();
         Camera = null;
+        shellShown = null;
         SmsRetrieverStarted = false;
         Android.App.Service.Reset();
         lock (receivers) receivers.Clear();
@@ -293,22 +294,34 @@ public static partial class Phone
         SetHandler(page);
         if (page is Shell shell)
         {
-            shell.Navigated -= OnShellNavigated;
-            shell.Navigated += OnShellNavigated;
-            if (shell.CurrentPage != null)
-                SetHandler(shell.CurrentPage);
+            shell.PropertyChanged -= OnShellChanged;
+            shell.PropertyChanged += OnShellChanged;
+            ShowShellPage(shell);
         }
-        Show("página", (page as Shell)?.CurrentPage?.GetType().Name ?? page.GetType().Name);
+        else
+            Show("página", page.GetType().Name);
     }
 
-    static void OnShellNavigated(object sender, ShellNavigatedEventArgs e)
+    static Page shellShown;
+
+    static void OnShellChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
-        var shell = (Shell)sender;
-        if (shell.CurrentPage != null)
-        {
-            SetHandler(shell.CurrentPage);
-            Show("página", shell.CurrentPage.GetType().Name + " " + e.Current?.Location);
-        }
+        if (e.PropertyName == nameof(Shell.CurrentState) || e.PropertyName == nameof(Shell.CurrentItem))
+            ShowShellPage((Shell)sender);
+    }
+
+    /// <summary>The shell's current content gets its page, as the platform's renderer would make it, and appears.</summary>
+    static void ShowShellPage(Shell shell)
+    {
+        var content = shell.CurrentItem?.CurrentItem?.CurrentItem;
+        var page = content == null ? null : ((IShellContentController)content).GetOrCreateContent();
+        if (page == null || page == shellShown)
+            return;
+        SetHandler(page);
+        shellShown?.SendDisappearing();
+        shellShown = page;
+        Show("página", page.GetType().Name + " " + shell.CurrentState?.Location);
+        page.SendAppearing();
     }
 
     static void SetHandler(VisualElement element)

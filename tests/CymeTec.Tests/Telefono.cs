@@ -186,5 +186,19 @@ public class Telefono : IAsyncLifetime
     public static Task Tocar(object pagina, string manejador) => EnUi(() =>
         pagina.GetType().GetMethod(manejador, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)!.Invoke(pagina, new object[] { null, EventArgs.Empty }));
 
+    /// <summary>The user opens a menu entry of the shell.</summary>
+    public static async Task<T> IrA<T>(string ruta) where T : Page
+    {
+        await Phone.OnUi(() => Shell.Current.GoToAsync("//" + ruta));
+        return await EsperarPagina<T>();
+    }
+
+    /// <summary>The user taps a menu entry of the shell by its title.</summary>
+    public static async Task<T> Menu<T>(string titulo) where T : Page
+    {
+        var ruta = await EnUi(() => Routing.GetRoute(((Shell)Principal).Items.SelectMany(i => i.Items).SelectMany(s => s.Items).First(c => c.Title == titulo)));
+        return await IrA<T>(ruta);
+    }
+
     public static Task Escribir(Entry entrada, string texto) => EnUi(() => entrada.Text = texto);
 }

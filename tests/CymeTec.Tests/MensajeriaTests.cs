@@ -1,0 +1,107 @@
+using CymeTec.Models;
+using CymeTec.Services;
+using CymeTec.ViewModels;
+
+namespace CymeTec.Tests;
+
+/// <summary>Job 4: messages with the control room; job 14: the title bar's connection state.</summary>
+[Collection("telefono")]
+public class MensajeriaTests
+{
+    static async Task<ChatViewModel> AbrirChat()
+    {
+        var pagina = await Telefono.IrA<Pages.MensajeriaPage>("mensajeria");
+        return await Telefono.EnUi(() => (ChatViewModel)Telefono.Buscar<Views.ChatView>(pagina, "chat").BindingContext);
+    }
+
+    static Message Mio(ChatViewModel vm, string texto) => vm.Mensajes.LastOrDefault(m => m.DIRECCION == "E" && m.CUERPO == texto);
+
+    [Fact]
+    public async Task UnMensajeEnviadoLlegaAlOperadorYQuedaEnviadoYGuardado()
+    {
+        var guid = await Telefono.InstalarConCuenta();
+        var vm = await AbrirChat();
+
+        await Telefono.EnUi(() => { vm.Texto = ""; vm.SendCommand.Execute(null); vm.Texto = "Llegando a km 120"; vm.SendCommand.Execute(null); });
+
+        await Telefono.Esperar(() => Mio(vm, "Llegando a km 120")?.ESTADO == 2, 20, "el mensaje enviado");
+        Assert.Single(Telefono.Control.Mensajes, m => m.GUID == guid);
+        Assert.Equal("Llegando a km 120", Telefono.Control.Mensajes.Single(m => m.GUID == guid).Texto);
+        Assert.Equal("", vm.Texto);
+        var guardados = await SQLiteMensajeStore.Instance.GetMessagesAsync();
+        Assert.Contains(guardados, m => m.CUERPO == "Llegando a km 120" && m.ESTADO == 2);
+    }
+
+    [Fact]
+    public async Task SinServidorQuedaPendienteVenceComoFallidoYSeReenviaConPulsacionLarga()
+    {
+        var guid = await Telefono.InstalarConCuenta();
+        await Telefono.EnUi(() => Configuracion.TiempoReenvio = 1);
+        var vm = await AbrirChat();
+        await Telefono.Operar("enlinea/false", new { });
+        try
+        {
+            await Telefono.Esperar(() => !ChatClient.IsConnected, 20, "la desconexión");
+            await Telefono.EnUi(() => { vm.Texto = "Sin señal"; vm.SendCommand.Execute(null); });
+            await Task.Delay(1500);
+            Assert.Equal(1, await Telefono.EnUi(() => Mio(vm, "Sin señal").ESTADO));
+
+            // The next send finds the first one expired.
+            await Telefono.EnUi(() => { vm.Texto = "Sigo sin señal"; vm.SendCommand.Execute(null); });
+            await Telefono.Esperar(() => Mio(vm, "Sin señal")?.ESTADO == 4, 20, "el mensaje fallido");
+        }
+        finally
+        {
+            await Telefono.Operar("enlinea/true", new { });
+        }
+        await Telefono.Esperar(() => ChatClient.IsConnected, 30, "la reconexión");
+        await Telefono.EnUi(() => Configuracion.TiempoReenvio = 60);
+
+        Phone.Answer(true);
+        await Telefono.EnUi(() => vm.ReenviarCommand.Execute(Mio(vm, "Sin señal")));
+        await Telefono.Esperar(() => Telefono.Control.Mensajes.Any(m => m.GUID == guid && m.Texto == "Sin señal"), 20, "el reenvío");
+        Assert.Contains(Phone.Screen, l => l.Contains("¿Desea reenviar el mensaje?"));
+    }
+
+    [Fact]
+    public async Task UnMensajeRecibidoSeGuardaSeConfirmaAvisaYSeLeeAlMostrarse()
+    {
+        var guid = await Telefono.InstalarConCuenta(permisos: "1,15");
+        await Telefono.Menu<Pages.DocumentosPage>("Mis documentos");
+        var id = (await Telefono.Operar("mensaje", new { equipo = guid, texto = "Detenga el tren en km 80" })).GetInt32();
+
+        await Telefono.Esperar(() => DataStoreMensaje.Instance.Mensajes.Any(m => m.ID_MENSAJE == id), 20, "el mensaje recibido");
+        Assert.Equal("Detenga el tren en km 80", DataStoreMensaje.Instance.Mensajes.Single(m => m.ID_MENSAJE == id).CUERPO);
+        await Telefono.Esperar(() => Telefono.Control.Acks.Contains(id), 20, "el acuse");
+        var shell = (ShellViewModel)Telefono.Principal.BindingContext;
+        await Telefono.Esperar(() => shell.MensajeriaBadge == "1", 20, "el aviso en el menú");
+
+        var vm = await AbrirChat();
+        await Telefono.Esperar(() => vm.Mensajes.Single(m => m.ID_MENSAJE == id).FECHA_LECTURA != DateTime.MinValue, 20, "el mensaje leído");
+        await Telefono.Esperar(() => shell.MensajeriaBadge == "0", 20, "el aviso apagado");
+
+        await Telefono.Reiniciar();
+        vm = await AbrirChat();
+        Assert.Contains(vm.Mensajes, m => m.ID_MENSAJE == id && m.CUERPO == "Detenga el tren en km 80");
+    }
+
+    [Fact]
+    public async Task LaBarraMuestraLaConexionYSeReconectaCuandoVuelveElServidor()
+    {
+        await Telefono.InstalarConCuenta();
+        var pagina = await Telefono.IrA<Pages.MensajeriaPage>("mensajeria");
+        var barra = await Telefono.EnUi(() => (TitleViewModel)Shell.GetTitleView(pagina).BindingContext);
+        await Telefono.Esperar(() => barra.Server == 0, 20, "conectado");
+
+        await Telefono.Operar("enlinea/false", new { });
+        try
+        {
+            await Telefono.Esperar(() => barra.Server == 1, 20, "desconectado");
+        }
+        finally
+        {
+            await Telefono.Operar("enlinea/true", new { });
+        }
+        await Telefono.Esperar(() => barra.Server == 0, 40, "reconectado");
+    }
+}
