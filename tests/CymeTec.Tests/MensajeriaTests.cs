@@ -104,4 +104,21 @@ public class MensajeriaTests
         }
         await Telefono.Esperar(() => barra.Server == 0, 40, "reconectado");
     }
+
+    [Fact]
+    public async Task LosEstadosDeUnMensajeSoloAvanzanYElCuerpoCifradoNoPisaAlLegible()
+    {
+        await Telefono.InstalarConCuenta();
+        var ds = DataStoreMensaje.Instance;
+        var msg = new Message { DIRECCION = "E", ID_TIPO_MENSAJE = 20, CUERPO = "Texto", ESTADO = 1, FECHA_ALTA = DateTime.Now };
+        await Telefono.EnUi(() => ds.AgregarMensaje(msg));
+        var movil = msg.ID_MENSAJE_MOBILE;
+        Assert.True(movil > 0);
+
+        await Telefono.EnUi(() => ds.AgregarMensaje(new Message { DIRECCION = "E", ID_MENSAJE_MOBILE = movil, ESTADO = 3, CUERPO = "xyz==", isEncrypted = true }));
+        await Telefono.EnUi(() => ds.AgregarMensaje(new Message { DIRECCION = "E", ID_MENSAJE_MOBILE = movil, ESTADO = 2, CUERPO = "Otro" }));
+
+        var guardado = ds.Mensajes.Single(m => m.ID_MENSAJE_MOBILE == movil);
+        Assert.Equal((3, "Texto"), (guardado.ESTADO, guardado.CUERPO));
+    }
 }
