@@ -21,7 +21,9 @@ namespace ControlServer
             if (string.IsNullOrEmpty(builder.Configuration["urls"]))
                 builder.WebHost.UseUrls(Urls);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
-            builder.Services.AddSignalR();
+            // Names travel as the app's models spell them.
+            builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
+            builder.Services.AddSignalR().AddJsonProtocol(o => o.PayloadSerializerOptions.PropertyNamingPolicy = null);
             builder.Services.AddSingleton<Control>();
             var app = builder.Build();
             // A server taken down by the operator answers nothing to the phones.

@@ -52,13 +52,16 @@ public class MensajeriaTests
         }
         finally
         {
+            await Telefono.EnUi(() => Configuracion.TiempoReenvio = 60);
             await Telefono.Operar("enlinea/true", new { });
         }
-        await Telefono.Esperar(() => ChatClient.IsConnected, 30, "la reconexión");
-        await Telefono.EnUi(() => Configuracion.TiempoReenvio = 60);
+        await Telefono.Esperar(() => Telefono.Equipo(guid).ConnectionId != null, 30, "la reconexión");
 
+        // Each send takes the head of the queue: the pending one goes out, then the resent one.
         Phone.Answer(true);
         await Telefono.EnUi(() => vm.ReenviarCommand.Execute(Mio(vm, "Sin señal")));
+        await Telefono.Esperar(() => Mio(vm, "Sigo sin señal")?.ESTADO == 2, 20, "el pendiente enviado");
+        await Telefono.EnUi(() => { vm.Texto = "Ya hay señal"; vm.SendCommand.Execute(null); });
         await Telefono.Esperar(() => Telefono.Control.Mensajes.Any(m => m.GUID == guid && m.Texto == "Sin señal"), 20, "el reenvío");
         Assert.Contains(Phone.Screen, l => l.Contains("¿Desea reenviar el mensaje?"));
     }
