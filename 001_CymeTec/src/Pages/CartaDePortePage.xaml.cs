@@ -2,6 +2,7 @@ using CymeTec.ViewModels;
 
 namespace CymeTec.Pages;
 
+[QueryProperty(nameof(Resumen), "Resumen")]
 public partial class CartaDePortePage : ContentPage
 {
     CartaDePorteViewModel vm;

@@ -161,10 +161,10 @@ namespace CymeTec.ViewModels
                 }
             }
             // A reply starting with "Salir" navigates away instead of being displayed, so no text
-            // or colour is set.
+            // or colour is set; the summary it read goes along as Resumen.
             if (toReturn.StartsWith("Salir"))
             {
-                await Shell.Current.GoToAsync("//CartasDePorte");
+                await Shell.Current.GoToAsync("//CartasDePorte?Resumen=" + Uri.EscapeDataString(toReturn.Split("|")[1]));
                 CambiarEstado(0);
             }
             else
