@@ -292,6 +292,7 @@ public static partial class Phone
         if (page == null)
             return;
         SetHandler(page);
+        AttachViews(page);
         if (page is Shell shell)
         {
             shell.PropertyChanged -= OnShellChanged;
@@ -318,10 +319,23 @@ public static partial class Phone
         if (page == null || page == shellShown)
             return;
         SetHandler(page);
+        AttachViews(page);
         shellShown?.SendDisappearing();
         shellShown = page;
         Show("página", page.GetType().Name + " " + shell.CurrentState?.Location);
         page.SendAppearing();
+    }
+
+    /// <summary>Handlers for what a page holds that works without a screen: its web views load their pages.</summary>
+    static void AttachViews(Page page)
+    {
+        foreach (var web in page.GetVisualTreeDescendants().OfType<WebView>())
+            if (web.Handler == null)
+            {
+                var handler = new PhoneWebViewHandler();
+                handler.SetMauiContext(Context);
+                web.Handler = handler;
+            }
     }
 
     static void SetHandler(VisualElement element)
@@ -341,6 +355,58 @@ public static partial class Phone
         }
 
         protected override object CreatePlatformElement() => new();
+    }
+
+    static readonly HttpClient web = new() { Timeout = TimeSpan.FromSeconds(20) };
+
+    /// <summary>The user follows a link in the page that the web view shows.</summary>
+    public static Task FollowLink(string url) => OnUi(() =>
+    {
+        var view = CurrentPage?.GetVisualTreeDescendants().OfType<WebView>().FirstOrDefault();
+        if (view != null)
+            _ = Browse(view, url, WebNavigationEvent.NewPage);
+    });
+
+    /// <summary>A web view loads an address: the page is asked first, then fetched and shown as text.</summary>
+    static async Task Browse(WebView view, string url, WebNavigationEvent evento)
+    {
+        if (string.IsNullOrEmpty(url) || ((IWebView)view).Navigating(evento, url))
+            return;
+        var result = WebNavigationResult.Success;
+        try
+        {
+            var html = await web.GetStringAsync(url);
+            Show("web", url + " " + System.Text.RegularExpressions.Regex.Replace(html, "<[^>]+>", " ").Trim());
+        }
+        catch (Exception e)
+        {
+            result = WebNavigationResult.Failure;
+            Show("web", url + " error: " + e.Message);
+        }
+        ((IWebView)view).Navigated(evento, url, result);
+    }
+
+    sealed class PhoneWebViewHandler : ViewHandler<IWebView, object>
+    {
+        public PhoneWebViewHandler() : base(
+            new PropertyMapper<IWebView, PhoneWebViewHandler> { [nameof(IWebView.Source)] = (h, v) => h.Load(v, WebNavigationEvent.NewPage) },
+            new CommandMapper<IWebView, PhoneWebViewHandler> { [nameof(IWebView.Reload)] = (h, v, a) => h.Load(v, WebNavigationEvent.Refresh) })
+        {
+        }
+
+        string url;
+
+        // A reload loads again the page last shown, as a browser does.
+        void Load(IWebView view, WebNavigationEvent evento)
+        {
+            var nueva = (((WebView)view).Source as UrlWebViewSource)?.Url;
+            if (nueva == null && evento != WebNavigationEvent.Refresh)
+                return;
+            url = nueva ?? url;
+            _ = Browse((WebView)view, url, evento);
+        }
+
+        protected override object CreatePlatformView() => new();
     }
 
     sealed class PlainViewHandler : ViewHandler<IView, object>

@@ -1,0 +1,56 @@
+using CymeTec.Models;
+using CymeTec.ViewModels;
+
+namespace CymeTec.Tests;
+
+/// <summary>Job 9: the driver's documents.</summary>
+[Collection("telefono")]
+public class DocumentosTests
+{
+    static int ids = 500;
+
+    static object Documento(int conductor, int id, int version, params int[] imagenes) => new
+    {
+        ID = id, CONDUCTOR = conductor, NOMBRE = "Licencia", TIPO = "Carnet", VENCIMIENTO = new DateTime(2027, 5, 1),
+        ICONO = "badge", IMAGENES = imagenes.Select((img, i) => new { ID = img, ORDEN = i, VERSION = version, EXTENSION = "jpg", IMAGEN = Convert.ToBase64String(new byte[] { 0xFF, 0xD8, (byte)img, (byte)version }) }).ToList()
+    };
+
+    static int Pedidas(int imagen) => Telefono.Control.Peticiones.Count(p => p.Ruta == "/api/Documentos/ObtenerImagen" && p.Cuerpo.Contains(imagen.ToString()));
+
+    [Fact]
+    public async Task LosDocumentosSeTraenConSusImagenesSoloSiCambianYSeGuardan()
+    {
+        await Telefono.InstalarConCuenta(permisos: "1,15");
+        var conductor = Configuracion.Id;
+        int doc = Interlocked.Increment(ref ids), img1 = Interlocked.Increment(ref ids), img2 = Interlocked.Increment(ref ids);
+        await Telefono.Operar("documento", Documento(conductor, doc, 1, img1, img2));
+
+        var pagina = await Telefono.Menu<Pages.DocumentosPage>("Mis documentos");
+        var vm = await Telefono.EnUi(() => (DocumentosViewModel)pagina.BindingContext);
+        await Telefono.Esperar(() => vm.Documentos.Count == 1 && !vm.IsBusy, 20, "el documento");
+        Assert.Equal(Convert.ToBase64String(new byte[] { 0xFF, 0xD8, (byte)img1, 1 }), vm.Documentos[0].IMAGENES[0].IMAGEN);
+        Assert.Equal((1, 1), (Pedidas(img1), Pedidas(img2)));
+        var guardados = await Services.SQLiteDocumentsStore.Instance.GetDocumentosAsync();
+        Assert.Equal(new[] { img1, img2 }, guardados.Single(d => d.ID == doc).IMAGENES.Select(i => i.ID));
+
+        // The second image comes in a new version.
+        await Telefono.Operar("documento", new
+        {
+            ID = doc, CONDUCTOR = conductor, NOMBRE = "Licencia", TIPO = "Carnet", ICONO = "badge", VENCIMIENTO = new DateTime(2027, 5, 1),
+            IMAGENES = new object[]
+            {
+                new { ID = img1, ORDEN = 0, VERSION = 1, IMAGEN = Convert.ToBase64String(new byte[] { 0xFF, 0xD8, (byte)img1, 1 }) },
+                new { ID = img2, ORDEN = 1, VERSION = 2, IMAGEN = Convert.ToBase64String(new byte[] { 0xFF, 0xD8, (byte)img2, 2 }) }
+            }
+        });
+        await Telefono.EnUi(() => vm.LoadItemsCommand.Execute(null));
+        await Telefono.Esperar(() => Pedidas(img2) == 2 && !vm.IsBusy && vm.Documentos.Count == 1, 20, "la imagen nueva");
+        Assert.Equal(1, Pedidas(img1));
+        Assert.Equal(2, vm.Documentos[0].IMAGENES.Single(i => i.ID == img2).VERSION);
+
+        await Telefono.EnUi(() => vm.OpenImageCommand.Execute(vm.Documentos[0]));
+        await Telefono.EsperarPantalla("popup: ViewImagesPopup");
+        var imagenes = await Telefono.EnUi(() => (ImagenesViewModel)Phone.Popups.OfType<Views.ViewImagesPopup>().Single().BindingContext);
+        Assert.Equal(("Licencia", 2), (imagenes.Titulo, imagenes.Imagenes.Count));
+    }
+}
