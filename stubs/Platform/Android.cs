@@ -67,8 +67,6 @@ namespace Android.Content
         public ComponentName StartService(Intent service) => Service.Start(service);
         public ComponentName StartForegroundService(Intent service) => Service.Start(service);
         public bool StopService(Intent service) => Service.Stop(service);
-        public void StartActivity(Intent intent) => Stubs.Phone.Show("actividad", intent.Action);
-        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { Stubs.Phone.RegisterReceiver(receiver, filter); return null; }
     }
 
     public class ComponentName
@@ -98,12 +96,6 @@ namespace Android.Content
         public Intent AddCategory(string category) { Categories.Add(category); return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public string GetStringExtra(string name) => Extras?.Get(name) as string;
-    }
-
-    public class IntentFilter
-    {
-        public IntentFilter(string action) => Actions.Add(action);
-        public List<string> Actions { get; } = new();
     }
 
     public abstract class BroadcastReceiver
@@ -187,10 +179,6 @@ namespace Android.App
         public void Create(Bundle state = null) => OnCreate(state);
         public void Start() => OnStart();
         public void Resume() => OnResume();
-        public void Pause() => OnPause();
-        public void Stop() => OnStop();
-        public void NewIntent(Intent intent) => OnNewIntent(intent);
-        public void Destroy() => OnDestroy();
     }
 
     public enum StartCommandResult { StickyCompatibility = 0, Sticky = 1, NotSticky = 2, RedeliverIntent = 3 }

@@ -7,7 +7,6 @@ using CommunityToolkit.Maui.Views;
 
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/dotnet/2022/maui/toolkit", "CommunityToolkit.Maui.Views")]
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/dotnet/2022/maui/toolkit", "CommunityToolkit.Maui.Behaviors")]
-[assembly: XmlnsDefinition("http://schemas.microsoft.com/dotnet/2022/maui/toolkit", "CommunityToolkit.Maui.Converters")]
 
 namespace CommunityToolkit.Maui
 {
@@ -71,15 +70,10 @@ namespace CommunityToolkit.Maui.Views
 
         internal Task<object> Result => result.Task;
 
-        public event EventHandler<object> Closed;
-
         public void Close(object result = null)
         {
             if (this.result.TrySetResult(result))
-            {
                 Stubs.Phone.ClosePopup(this);
-                Closed?.Invoke(this, result);
-            }
         }
 
         public Task CloseAsync(object result = null, CancellationToken token = default)
@@ -189,14 +183,5 @@ namespace CommunityToolkit.Maui.Behaviors
             if (LongPressCommand?.CanExecute(LongPressCommandParameter) == true)
                 LongPressCommand.Execute(LongPressCommandParameter);
         }
-    }
-}
-
-namespace CommunityToolkit.Maui.Converters
-{
-    public class InvertedBoolConverter : IValueConverter
-    {
-        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => !(value is bool b && b);
-        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => !(value is bool b && b);
     }
 }

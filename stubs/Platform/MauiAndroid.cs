@@ -37,29 +37,6 @@ namespace Microsoft.Maui
             IPlatformApplication.Current.Services.GetRequiredService<ILifecycleEventService>()
                 .InvokeEvents<AndroidLifecycle.OnCreate>(nameof(AndroidLifecycle.OnCreate), del => del(this, savedInstanceState));
         }
-
-        protected override void OnResume()
-        {
-            base.OnResume();
-            (IPlatformApplication.Current?.Application as Microsoft.Maui.Controls.Application)?.Windows.FirstOrDefault()?.Let(w => ((IWindow)w).Resumed());
-        }
-
-        protected override void OnPause()
-        {
-            base.OnPause();
-            (IPlatformApplication.Current?.Application as Microsoft.Maui.Controls.Application)?.Windows.FirstOrDefault()?.Let(w => ((IWindow)w).Deactivated());
-        }
-
-        protected override void OnStop()
-        {
-            base.OnStop();
-            (IPlatformApplication.Current?.Application as Microsoft.Maui.Controls.Application)?.Windows.FirstOrDefault()?.Let(w => ((IWindow)w).Stopped());
-        }
-    }
-
-    static class LetExtension
-    {
-        public static void Let<T>(this T value, Action<T> action) => action(value);
     }
 }
 

@@ -97,7 +97,6 @@ public static partial class Phone
         shellShown = null;
         SmsRetrieverStarted = false;
         Android.App.Service.Reset();
-        lock (receivers) receivers.Clear();
         ((Plugin.Firebase.CloudMessaging.CrossFirebaseCloudMessaging)Plugin.Firebase.CloudMessaging.CrossFirebaseCloudMessaging.Current).ClearHandlers();
         Essentials.TrackVersion();
         ended = new(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -141,7 +140,7 @@ public static partial class Phone
         return done.Task;
     }
 
-    // ---- alerts: the person answers with queued choices (true/false, a button text, a typed text)
+    // ---- alerts: the person answers with queued choices (true/false or a button's text)
 
     public static void Answer(object choice) => answers.Enqueue(choice);
 
@@ -152,18 +151,6 @@ public static partial class Phone
         Show("alerta", $"{a.Title} {a.Message} [{a.Accept}/{a.Cancel}]".Trim());
         var answer = a.Accept == null ? false : NextAnswer(false);
         return Task.FromResult(answer is bool b ? b : Equals(answer, a.Accept));
-    }
-
-    internal static Task<string> ActionSheet(Page page, ActionSheetArguments a)
-    {
-        Show("opciones", $"{a.Title} [{string.Join("/", a.Buttons)}]");
-        return Task.FromResult(NextAnswer(a.Cancel) as string);
-    }
-
-    internal static Task<string> Prompt(Page page, PromptArguments a)
-    {
-        Show("pregunta", $"{a.Title} {a.Message}");
-        return Task.FromResult(NextAnswer(null) as string);
     }
 
     // ---- popups, camera, notifications, SMS
@@ -195,23 +182,14 @@ public static partial class Phone
         Show("notificación", text ?? $"#{id} quitada");
     }
 
-    public static IReadOnlyDictionary<int, string> Notifications { get { lock (notifications) return new Dictionary<int, string>(notifications); } }
-
     /// <summary>The user taps a push notification that carries this data.</summary>
     public static Task TapNotification(string title, IDictionary<string, string> data) => OnUi(() =>
         ((Plugin.Firebase.CloudMessaging.CrossFirebaseCloudMessaging)Plugin.Firebase.CloudMessaging.CrossFirebaseCloudMessaging.Current)
             .OnTapped(new Plugin.Firebase.CloudMessaging.FCMNotification(title, null, data)));
 
-    static readonly List<(Android.Content.BroadcastReceiver, Android.Content.IntentFilter)> receivers = new();
-
-    internal static void RegisterReceiver(Android.Content.BroadcastReceiver receiver, Android.Content.IntentFilter filter)
-    {
-        lock (receivers) receivers.Add((receiver, filter));
-    }
-
     /// <summary>
-    /// An SMS arrives. While the app listens with the SMS Retriever, it goes to every receiver for
-    /// SMS_RETRIEVED: those registered at run time and those the app declares ([BroadcastReceiver]).
+    /// An SMS arrives. While the app listens with the SMS Retriever, it goes to every receiver that
+    /// the app declares for SMS_RETRIEVED ([BroadcastReceiver] with its [IntentFilter]).
     /// </summary>
     public static Task<bool> DeliverSms(string text)
     {
@@ -223,13 +201,10 @@ public static partial class Phone
         extras.Put(Android.Gms.Auth.Api.Phone.SmsRetriever.ExtraStatus, new Android.Gms.Common.Apis.Statuses(Android.Gms.Common.Apis.CommonStatusCodes.Success));
         extras.PutString(Android.Gms.Auth.Api.Phone.SmsRetriever.ExtraSmsMessage, text);
         var intent = new Android.Content.Intent(action) { Extras = extras };
-        List<Android.Content.BroadcastReceiver> targets;
-        lock (receivers)
-            targets = receivers.Where(r => r.Item2.Actions.Contains(action)).Select(r => r.Item1).ToList();
-        targets.AddRange(AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeTypes)
+        var targets = AppDomain.CurrentDomain.GetAssemblies().SelectMany(SafeTypes)
             .Where(t => typeof(Android.Content.BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract
                 && t.GetCustomAttributes<Android.App.IntentFilterAttribute>().Any(f => f.Actions.Contains(action)))
-            .Select(t => (Android.Content.BroadcastReceiver)Activator.CreateInstance(t)));
+            .Select(t => (Android.Content.BroadcastReceiver)Activator.CreateInstance(t)).ToList();
         return OnUi(() =>
         {
             foreach (var r in targets)
@@ -427,10 +402,6 @@ public static partial class Phone
         {
             "Microsoft.Maui.Controls.DisplayAlert" when serviceType == typeof(Func<Page, AlertArguments, Task<bool>>) =>
                 (Func<Page, AlertArguments, Task<bool>>)Alert,
-            "Microsoft.Maui.Controls.DisplayActionSheet" when serviceType == typeof(Func<Page, ActionSheetArguments, Task<string>>) =>
-                (Func<Page, ActionSheetArguments, Task<string>>)ActionSheet,
-            "Microsoft.Maui.Controls.DisplayPrompt" when serviceType == typeof(Func<Page, PromptArguments, Task<string>>) =>
-                (Func<Page, PromptArguments, Task<string>>)Prompt,
             _ => (inner as IKeyedServiceProvider)?.GetKeyedService(serviceType, serviceKey)
         };
 

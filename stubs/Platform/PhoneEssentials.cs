@@ -21,12 +21,6 @@ public static partial class Phone
             ((PhoneGeolocation)Geolocation.Default).Report(Position);
         });
 
-    public static bool Online
-    {
-        get => ((PhoneConnectivity)Connectivity.Current).Online;
-        set => ((PhoneConnectivity)Connectivity.Current).Online = value;
-    }
-
     public static string ClipboardText { get; internal set; }
 
     static class Essentials
@@ -121,22 +115,11 @@ public static partial class Phone
             Task.FromResult(File.Exists(Path.Combine(AppContext.BaseDirectory, filename)));
     }
 
+    /// <summary>The phone is on the network (this machine's loopback).</summary>
     sealed class PhoneConnectivity : IConnectivity
     {
-        bool online = true;
-
-        public bool Online
-        {
-            get => online;
-            set
-            {
-                online = value;
-                ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs(NetworkAccess, ConnectionProfiles));
-            }
-        }
-
-        public IEnumerable<ConnectionProfile> ConnectionProfiles => online ? new[] { ConnectionProfile.WiFi } : Array.Empty<ConnectionProfile>();
-        public NetworkAccess NetworkAccess => online ? NetworkAccess.Internet : NetworkAccess.None;
+        public IEnumerable<ConnectionProfile> ConnectionProfiles => new[] { ConnectionProfile.WiFi };
+        public NetworkAccess NetworkAccess => NetworkAccess.Internet;
         public event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
     }
 

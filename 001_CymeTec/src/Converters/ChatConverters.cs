@@ -28,17 +28,8 @@ namespace CymeTec.Converters
     /// <summary>
     /// True cuando el mensaje tiene fecha de lectura, para pintarlo como leído.
     /// </summary>
-    public class Estado2Color : IValueConverter
+    public class Estado2Color : FechaIsVisible
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return value is DateTime fecha && fecha != DateTime.MinValue;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotImplementedException();
-        }
     }
 
     /// <summary>
