@@ -119,8 +119,8 @@ namespace CymeTec.Models
         public static int LimiteTexto { get => Preferences.Get(nameof(LimiteTexto), 500); set => Preferences.Set(nameof(LimiteTexto), value); }
         public static int CalidadPosicion { get => Preferences.Get(nameof(CalidadPosicion), 4); set => Preferences.Set(nameof(CalidadPosicion), value); }
         public static int PositionTimeOut { get => Preferences.Get(nameof(PositionTimeOut), 5000); set => Preferences.Set(nameof(PositionTimeOut), value); }
-        public static float DistanciaPoste { get => Preferences.Get(nameof(DistanciaPoste), 0.5f); set => Preferences.Set(nameof(DistanciaPoste), value); }
-        public static float DistanciaMedida { get => Preferences.Get(nameof(DistanciaMedida), 1f); set => Preferences.Set(nameof(DistanciaMedida), value); }
+        public static float DistanciaPoste { get => Preferences.Get(nameof(DistanciaPoste), 1f); set => Preferences.Set(nameof(DistanciaPoste), value); }
+        public static float DistanciaMedida { get => Preferences.Get(nameof(DistanciaMedida), 0.05f); set => Preferences.Set(nameof(DistanciaMedida), value); }
         public static int VencimientoCTG { get => Preferences.Get(nameof(VencimientoCTG), 30); set => Preferences.Set(nameof(VencimientoCTG), value); }
         public static int CantidadMensajes { get => Preferences.Get(nameof(CantidadMensajes), 100); set => Preferences.Set(nameof(CantidadMensajes), value); }
         public static int TiempoReenvio { get => Preferences.Get(nameof(TiempoReenvio), 60); set => Preferences.Set(nameof(TiempoReenvio), value); }

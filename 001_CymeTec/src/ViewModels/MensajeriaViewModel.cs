@@ -33,11 +33,5 @@ namespace CymeTec.ViewModels
             BadgeMensajes = DataStoreMensaje.Instance.MensajesSinLeer > 0;
             BadgeAuvs = DataStoreMensaje.Instance.AuvsAAceptar > 0;
         }
-
-        public void Finalizar()
-        {
-            DataStoreMensaje.Instance.MessagesChange -= Ms_Change;
-            DataStoreMensaje.Instance.AuvsChange -= Ms_Change;
-        }
     }
 }
