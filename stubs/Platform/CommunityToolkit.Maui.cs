@@ -157,7 +157,7 @@ namespace CommunityToolkit.Maui.Behaviors
         public Color TintColor { get => (Color)GetValue(TintColorProperty); set => SetValue(TintColorProperty, value); }
     }
 
-    /// <summary>Runs LongPressCommand when the attached element is long-pressed (Stubs.Phone.LongPress).</summary>
+    /// <summary>Runs LongPressCommand when the user long-presses the attached element (LongPress).</summary>
     public class TouchBehavior : Behavior<VisualElement>
     {
         public static readonly BindableProperty LongPressCommandProperty =

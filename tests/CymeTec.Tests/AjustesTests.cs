@@ -48,8 +48,8 @@ public class AjustesTests
         var guid = await Telefono.InstalarConCuenta();
         await Telefono.Operar("mensaje", new { equipo = guid, texto = "Hola" });
         await Telefono.Esperar(() => DataStoreMensaje.Instance.Mensajes.Count == 1, 20, "el mensaje");
-        var (pagina, vm) = (await Telefono.Menu<Pages.AboutPage>("Configuración"), (AboutViewModel)null);
-        vm = await Telefono.EnUi(() => (AboutViewModel)pagina.BindingContext);
+        var pagina = await Telefono.Menu<Pages.AboutPage>("Configuración");
+        var vm = await Telefono.EnUi(() => (AboutViewModel)pagina.BindingContext);
 
         Phone.Answer(true);
         await Telefono.EnUi(() => vm.limpiarDatabaseCommand.Execute(null));

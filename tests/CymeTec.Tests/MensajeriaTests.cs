@@ -14,6 +14,16 @@ public class MensajeriaTests
         return await Telefono.EnUi(() => (ChatViewModel)Telefono.Buscar<Views.ChatView>(pagina, "chat").BindingContext);
     }
 
+    /// <summary>The user long-presses a sent message's bubble in the chat.</summary>
+    static Task PulsarLargo(Views.ChatView chat, Message msg) => Telefono.EnUi(() =>
+    {
+        var lista = (CollectionView)typeof(Views.ChatView).GetField("MessagesView", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(chat);
+        var burbuja = (View)((DataTemplateSelector)lista.ItemTemplate).SelectTemplate(msg, lista).CreateContent();
+        burbuja.BindingContext = msg;
+        burbuja.Parent = lista;
+        burbuja.GetVisualTreeDescendants().OfType<Border>().First().Behaviors.OfType<CommunityToolkit.Maui.Behaviors.TouchBehavior>().Single().LongPress();
+    });
+
     static Message Mio(ChatViewModel vm, string texto) => vm.Mensajes.LastOrDefault(m => m.DIRECCION == "E" && m.CUERPO == texto);
 
     [Fact]
@@ -59,7 +69,7 @@ public class MensajeriaTests
 
         // Each send takes the head of the queue: the pending one goes out, then the resent one.
         Phone.Answer(true);
-        await Telefono.EnUi(() => vm.ReenviarCommand.Execute(Mio(vm, "Sin señal")));
+        await PulsarLargo(await Telefono.EnUi(() => Telefono.Buscar<Views.ChatView>(Telefono.Pagina, "chat")), Mio(vm, "Sin señal"));
         await Telefono.Esperar(() => Mio(vm, "Sigo sin señal")?.ESTADO == 2, 20, "el pendiente enviado");
         await Telefono.EnUi(() => { vm.Texto = "Ya hay señal"; vm.SendCommand.Execute(null); });
         await Telefono.Esperar(() => Telefono.Control.Mensajes.Any(m => m.GUID == guid && m.Texto == "Sin señal"), 20, "el reenvío");

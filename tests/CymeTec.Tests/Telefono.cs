@@ -102,7 +102,8 @@ public class Telefono : IAsyncLifetime
     public static async Task Esperar(Func<bool> condicion, int segundos = 20, string que = "la condición")
     {
         var limite = DateTime.Now.AddSeconds(segundos);
-        while (!await Phone.OnUi(() => Task.FromResult(condicion())))
+        // A UI thread that does not answer counts as the condition not seen.
+        while (!await Phone.OnUi(() => Task.FromResult(condicion())).WaitAsync(TimeSpan.FromSeconds(segundos)))
         {
             if (DateTime.Now > limite)
                 throw new TimeoutException("No se vio " + que + ". Pantalla:\n" + string.Join("\n", Phone.Screen.TakeLast(15))
@@ -115,9 +116,11 @@ public class Telefono : IAsyncLifetime
     public static Task EsperarPantalla(string texto, int segundos = 20) =>
         Esperar(() => Phone.Screen.Any(l => l.Contains(texto)), segundos, $"\"{texto}\" en pantalla");
 
-    public static Task EnUi(Action accion) => Phone.OnUi(accion);
+    static readonly TimeSpan limiteUi = TimeSpan.FromSeconds(60);
 
-    public static Task<T> EnUi<T>(Func<T> funcion) => Phone.OnUi(() => Task.FromResult(funcion()));
+    public static Task EnUi(Action accion) => Phone.OnUi(accion).WaitAsync(limiteUi);
+
+    public static Task<T> EnUi<T>(Func<T> funcion) => Phone.OnUi(() => Task.FromResult(funcion())).WaitAsync(limiteUi);
 
     public static T Buscar<T>(Element raiz, string nombre) where T : Element => (T)raiz.FindByName(nombre);
 

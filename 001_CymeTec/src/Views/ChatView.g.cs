@@ -55,7 +55,7 @@ namespace CymeTec.Views {
             bubble.SetDynamicResource(Border.StrokeProperty, "BubbleEnviadoBorderColor");
 
             var touchBehavior = new TouchBehavior();
-            touchBehavior.SetBinding(TouchBehavior.LongPressCommandProperty, new Binding("ReenviarCommand"));
+            touchBehavior.SetBinding(TouchBehavior.LongPressCommandProperty, new Binding("BindingContext.ReenviarCommand", source: this));
             touchBehavior.SetBinding(TouchBehavior.LongPressCommandParameterProperty, new Binding("."));
             bubble.Behaviors.Add(touchBehavior);
 
