@@ -113,7 +113,7 @@ public partial class App : Application
                         await Shell.Current.GoToAsync("//diascond");
                         StartIn = string.Empty;
                     }
-                    else if (StartIn == "AUV" && TienePermiso("1"))
+                    else if ((StartIn == "AUV" || StartIn == "MENSJERIA") && TienePermiso("1"))
                         await Shell.Current.GoToAsync("//mensajeria");
                     else if (StartIn == "NOTIFICACION" && TienePermiso("10"))
                         await Shell.Current.GoToAsync("//difusion");

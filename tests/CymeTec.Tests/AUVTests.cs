@@ -35,28 +35,39 @@ public class AUVTests
     static bool Recibido(string guid, string texto) => Telefono.Control.Mensajes.Any(m => m.GUID == guid && m.Texto == texto);
 
     [Fact]
-    public async Task UnaAUVRecibidaSeMuestraYAceptarlaAvisaAlOperador()
+    public async Task UnaAUVRecibidaSeMuestraYAceptarlaAvisaAlOperadorSinQuitarOtraVigente()
     {
         var guid = await Telefono.InstalarConCuenta();
         var vm = await AbrirAUV();
-        var id = (await Telefono.Operar("auv", new { equipo = guid, texto = Texto(501) })).GetInt32();
-
-        await Telefono.Esperar(() => vm.Auv?.IdAUV == 501, 20, "la AUV");
-        await Telefono.Esperar(() => Telefono.Control.Acks.Contains(id), 20, "el acuse");
         var pagina = (Pages.MensajeriaPage)Telefono.Pagina;
+        var vista = await Telefono.EnUi(() => Telefono.Buscar<Views.AUVView>(pagina, "auv"));
+        var chat = await Telefono.EnUi(() => Telefono.Buscar<Views.ChatView>(pagina, "chat"));
+        Assert.Equal((true, false), await Telefono.EnUi(() => (chat.IsVisible, vista.IsVisible)));
+        await Telefono.EnUi(() => Telefono.Buscar<RadioButton>(pagina, "rbAuvs").IsChecked = true);
+        Assert.Equal((false, true), await Telefono.EnUi(() => (chat.IsVisible, vista.IsVisible)));
+
+        // 501 was issued before 502: its own list of current AUVs does not name 502.
+        var id = (await Telefono.Operar("auv", new { equipo = guid, texto = Texto(501) })).GetInt32();
+        await Telefono.Operar("auv", new { equipo = guid, texto = Texto(502, "501") });
+
+        await Telefono.Esperar(() => vm.Auv?.IdAUV == 501 && vm.Auvs.Count == 2, 20, "las AUV");
+        await Telefono.Esperar(() => Telefono.Control.Acks.Contains(id), 20, "el acuse");
         await Telefono.EnUi(() =>
         {
-            var vista = Telefono.Buscar<Views.AUVView>(pagina, "auv");
             Assert.Contains("CIRCULAR DE <b>10</b> A <b>20</b>", Telefono.Buscar<Label>(vista, "lblTexto").Text);
             Assert.Equal(2, ((System.Collections.IEnumerable)BindableLayout.GetItemsSource(Telefono.Buscar<VerticalStackLayout>(Telefono.Buscar<Views.HdRView>(vista, "hdr"), "lista"))).Cast<object>().Count());
             Assert.True(((MensajeriaViewModel)pagina.BindingContext).BadgeAuvs);
         });
-        Assert.Equal(1, DataStoreMensaje.Instance.AuvsAAceptar);
+        Assert.Equal(2, DataStoreMensaje.Instance.AuvsAAceptar);
 
         await Telefono.EnUi(() => vm.AceptarCommand.Execute(null));
         await Telefono.Esperar(() => Recibido(guid, "AUV 501 aceptada"), 20, "la aceptación");
-        Assert.Equal(0, DataStoreMensaje.Instance.AuvsAAceptar);
-        Assert.Equal(1, vm.Auv.Estado);
+        Assert.Equal(1, DataStoreMensaje.Instance.AuvsAAceptar);
+        Assert.Equal(new[] { (501L, 1), (502L, 0) }, vm.Auvs.Select(a => (a.IdAUV, a.Estado)).OrderBy(a => a));
+        Assert.Equal(2, (await SQLiteMensajeStore.Instance.GetAUVAsync()).Count());
+
+        await Telefono.EnUi(() => Telefono.Buscar<RadioButton>(pagina, "rbMensajes").IsChecked = true);
+        Assert.Equal((true, false), await Telefono.EnUi(() => (chat.IsVisible, vista.IsVisible)));
     }
 
     [Fact]
@@ -89,17 +100,18 @@ public class AUVTests
     {
         var guid = await Telefono.InstalarConCuenta();
         var vm = await AbrirAUV();
-        foreach (var id in new[] { 701, 702, 703 })
-            await Telefono.Operar("auv", new { equipo = guid, texto = Texto(id, "701,702,703") });
+        foreach (var id in new[] { 71, 712, 713 })
+            await Telefono.Operar("auv", new { equipo = guid, texto = Texto(id, "71,712,713") });
         await Telefono.Esperar(() => vm.Auvs.Count == 3, 20, "las tres AUV");
 
-        var liberacion = (await Telefono.Operar("liberar", new { equipo = guid, texto = "701" })).GetInt32();
+        var liberacion = (await Telefono.Operar("liberar", new { equipo = guid, texto = "713" })).GetInt32();
         await Telefono.Esperar(() => vm.Auvs.Count == 2, 20, "la AUV liberada por el operador");
         await Telefono.Esperar(() => Telefono.Control.Acks.Contains(liberacion), 20, "el acuse de la liberación");
 
-        await Telefono.Operar("auvvigentes", new { equipo = guid, texto = "703" });
+        // An id that is part of another (71 in 712) is not current.
+        await Telefono.Operar("auvvigentes", new { equipo = guid, texto = "712" });
         await Telefono.Esperar(() => vm.Auvs.Count == 1, 20, "sólo las vigentes");
-        Assert.Equal(703, vm.Auvs.Single().IdAUV);
+        Assert.Equal(712, vm.Auvs.Single().IdAUV);
     }
 
     [Fact]
@@ -108,6 +120,10 @@ public class AUVTests
         await Telefono.InstalarConCuenta(permisos: "1,3,10");
         await Telefono.Menu<Pages.AboutPage>("Configuración");
 
+        await Phone.TapNotification("Aviso", new Dictionary<string, string> { ["otro"] = "x" });
+        await Telefono.EsperarPagina<Pages.MensajeriaPage>();
+
+        await Telefono.Menu<Pages.AboutPage>("Configuración");
         await Phone.TapNotification("AUV nueva", new Dictionary<string, string> { ["AUV"] = "801" });
         await Telefono.EsperarPagina<Pages.MensajeriaPage>();
 

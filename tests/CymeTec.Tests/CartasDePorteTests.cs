@@ -8,13 +8,14 @@ namespace CymeTec.Tests;
 public class CartasDePorteTests
 {
     static long ctg = 30000000000;
+    static int resumen = 7300;
 
     /// <summary>A summary with two operations: one of three wagons to Rosario, one of two to Quequén.</summary>
-    static async Task<string> CargarResumen()
+    static async Task<string> CargarResumen(long primero = 11)
     {
-        var numero = Random.Shared.Next(1000, 9999).ToString();
+        var numero = Interlocked.Increment(ref resumen).ToString();
         var filas = new List<DtoOperativo>();
-        foreach (var (op, destino, vagones) in new[] { (11L, "Rosario", 3), (12L, "Quequén", 2) })
+        foreach (var (op, destino, vagones) in new[] { (primero, "Rosario", 3), (primero + 1, "Quequén", 2) })
             for (int v = 1; v <= vagones; v++)
                 filas.Add(new DtoOperativo { NROOPERATIVO = op, DESTINO = destino, VAGON = 100 * (int)op + v, CTG = Interlocked.Increment(ref ctg), TBRUTAS = 50500 });
         await Telefono.Operar("resumen/" + numero, filas);
@@ -71,8 +72,12 @@ public class CartasDePorteTests
     public async Task FiltrarExpandirDescargarYQuitar()
     {
         var numero = await CargarResumen();
+        var otro = await CargarResumen(21);
         var vm = await AbrirYEscanear($"RES|{numero}|2026");
         await Telefono.Esperar(() => vm.Operativos.Count == 2 && vm.ConDatos, 20, "los operativos");
+        await Telefono.EnUi(() => vm.AddCommand.Execute(null));
+        await Escanear($"RES|{otro}|2026");
+        await Telefono.Esperar(() => vm.Operativos.Count == 4 && vm.ConDatos, 20, "los dos resúmenes");
 
         await Telefono.EnUi(() => vm.Filtro = "1102");
         Assert.Equal((1, 0), (Op(vm, 11).Count, Op(vm, 12).Count));
@@ -94,10 +99,11 @@ public class CartasDePorteTests
         Assert.Contains("notificación: Descargando operativo (12) [1/2]", Phone.Screen);
         await Telefono.Esperar(() => Op(vm, 12).SinFiltro.All(c => File.Exists(Path.Combine(FileSystem.CacheDirectory, "CTGs", c.CTG + ".pdf"))), 20, "todas las cartas");
 
+        // The other summary goes; the rows whose PDF is on the phone keep their view button.
         Phone.Answer(true);
-        await Telefono.EnUi(() => vm.RemoveCommand.Execute(Op(vm, 11)));
-        await Telefono.Esperar(() => vm.Operativos.Count == 0 && !vm.IsBusy, 20, "el resumen quitado");
-        Assert.Empty(await Services.SQLiteCTGStore.Instance.GetOperativosAsync());
+        await Telefono.EnUi(() => vm.RemoveCommand.Execute(Op(vm, 21)));
+        await Telefono.Esperar(() => vm.Operativos.Count == 2 && !vm.IsBusy, 20, "el resumen quitado");
+        Assert.Equal(new[] { true, false, false, true, true }, await Telefono.EnUi(() => Op(vm, 11).SinFiltro.Concat(Op(vm, 12).SinFiltro).Select(c => c.Download).ToArray()));
     }
 
     [Fact]

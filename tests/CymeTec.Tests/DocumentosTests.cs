@@ -52,5 +52,27 @@ public class DocumentosTests
         await Telefono.EsperarPantalla("popup: ViewImagesPopup");
         var imagenes = await Telefono.EnUi(() => (ImagenesViewModel)Phone.Popups.OfType<Views.ViewImagesPopup>().Single().BindingContext);
         Assert.Equal(("Licencia", 2), (imagenes.Titulo, imagenes.Imagenes.Count));
+
+        // The new version is stored, and shown after a restart with the server down.
+        var nueva = Convert.ToBase64String(new byte[] { 0xFF, 0xD8, (byte)img2, 2 });
+        var guardada = (await Services.SQLiteDocumentsStore.Instance.GetDocumentosAsync()).Single(d => d.ID == doc).IMAGENES.Single(i => i.ID == img2);
+        Assert.Equal((2, nueva), (guardada.VERSION, guardada.IMAGEN));
+        await Telefono.Operar("enlinea/false", new { });
+        try
+        {
+            await Telefono.Reiniciar();
+            await Telefono.EsperarPagina<AppShell>();
+            pagina = await Telefono.Menu<Pages.DocumentosPage>("Mis documentos");
+            vm = await Telefono.EnUi(() => (DocumentosViewModel)pagina.BindingContext);
+            await Telefono.Esperar(() => vm.Documentos.Count == 1 && !vm.IsBusy, 20, "el documento guardado");
+            await Telefono.EnUi(() => vm.OpenImageCommand.Execute(vm.Documentos[0]));
+            await Telefono.EsperarPantalla("popup: ViewImagesPopup");
+            imagenes = await Telefono.EnUi(() => (ImagenesViewModel)Phone.Popups.OfType<Views.ViewImagesPopup>().Single().BindingContext);
+            Assert.Equal(nueva, imagenes.Imagenes.Single(i => i.ID == img2).IMAGEN);
+        }
+        finally
+        {
+            await Telefono.Operar("enlinea/true", new { });
+        }
     }
 }

@@ -62,13 +62,16 @@ public class KmViaTests
         Assert.False(await Services.DataStoreKm.Instance.TrazaCargada());
     }
 
+    /// <summary>The view that LocationPage shows under its bar.</summary>
+    static Task<View> Vista() => Telefono.EnUi(() => ((Grid)((ContentPage)Telefono.Pagina).Content).Children.OfType<ContentView>().Single().Content);
+
     static bool Muestra(KmViaViewModel vm, Func<km, bool> km) => vm.Kms.Count == 1 && vm.Kms[0].DIV == "D1" && km(vm.Kms[0]);
 
     [Fact]
     public async Task ElGpsDaElKmDeLaDivisionSobreUnPosteOEntrePostesConSuSentidoYVelocidad()
     {
         var vm = await AbrirConTraza("1,12");
-        await Telefono.EnUi(() => vm.Opcion = 1);
+        Assert.IsType<Views.KmViaView>(await Vista());
 
         await Phone.SetPosition(Lat0 + 2 * Paso, Lon + 2 * Paso);
         await Telefono.Esperar(() => Muestra(vm, k => k.KM == 12), 20, "el km 12");
@@ -85,9 +88,10 @@ public class KmViaTests
     }
 
     [Fact]
-    public async Task SinPosicionSeAvisaQueNoHayDatosDelGps()
+    public async Task ConSoloElGraficoSeMuestraElGraficoYSinPosicionSeAvisaQueNoHayDatosDelGps()
     {
-        var vm = await AbrirConTraza("1,12");
+        var vm = await AbrirConTraza("1,7");
+        Assert.IsType<Views.GraficoVelocidadView>(await Vista());
         await Telefono.Esperar(() => vm.ErrorGPS == "No se obtuvieron datos del GPS.", 20, "el aviso del GPS");
     }
 

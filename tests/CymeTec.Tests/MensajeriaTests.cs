@@ -92,6 +92,7 @@ public class MensajeriaTests
         var vm = await AbrirChat();
         await Telefono.Esperar(() => vm.Mensajes.Single(m => m.ID_MENSAJE == id).FECHA_LECTURA != DateTime.MinValue, 20, "el mensaje leído");
         await Telefono.Esperar(() => shell.MensajeriaBadge == "0", 20, "el aviso apagado");
+        await Telefono.Esperar(() => Telefono.Control.Leidos.Contains(id), 20, "la lectura en el servidor");
 
         await Telefono.Reiniciar();
         vm = await AbrirChat();
@@ -103,19 +104,19 @@ public class MensajeriaTests
     {
         await Telefono.InstalarConCuenta();
         var pagina = await Telefono.IrA<Pages.MensajeriaPage>("mensajeria");
-        var barra = await Telefono.EnUi(() => (TitleViewModel)Shell.GetTitleView(pagina).BindingContext);
-        await Telefono.Esperar(() => barra.Server == 0, 20, "conectado");
+        var nube = await Telefono.EnUi(() => Shell.GetTitleView(pagina).GetVisualTreeDescendants().OfType<Label>().Last());
+        await Telefono.Esperar(() => nube.Text == "\uE2C2", 20, "conectado");
 
         await Telefono.Operar("enlinea/false", new { });
         try
         {
-            await Telefono.Esperar(() => barra.Server == 1, 20, "desconectado");
+            await Telefono.Esperar(() => nube.Text == "\uE2C1", 20, "desconectado");
         }
         finally
         {
             await Telefono.Operar("enlinea/true", new { });
         }
-        await Telefono.Esperar(() => barra.Server == 0, 40, "reconectado");
+        await Telefono.Esperar(() => nube.Text == "\uE2C2", 40, "reconectado");
     }
 
     [Fact]

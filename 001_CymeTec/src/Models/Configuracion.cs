@@ -104,7 +104,7 @@ namespace CymeTec.Models
 
         public static int SendData
         {
-            get => Preferences.Get(nameof(SendData), 0);
+            get => Preferences.Get(nameof(SendData), 1);
             set
             {
                 Preferences.Set(nameof(SendData), value);

@@ -103,9 +103,12 @@ namespace CymeTec.Services
                     }
                 }
 
-                // Prunes any AUV whose id is not listed in AUVVigentes, which may remove the one
-                // just added.
-                await VerificarAUVs(auv.AUVVigentes);
+                // An AUV that arrives from the server (id > 0) prunes those not listed in its
+                // AUVVigentes; an acceptance or the start-up reload prunes nothing.
+                if (id > 0)
+                {
+                    await VerificarAUVs(auv.AUVVigentes);
+                }
 
                 AuvsAAceptar = Auvs.Where(x => x.Estado == 0).Count();
                 // A FECHA_LECTURA formatting as 010101 (DateTime.MinValue) marks an incoming
@@ -397,6 +400,8 @@ namespace CymeTec.Services
                     {
                         MessagesChange?.Invoke(this, "ML", msg);
                     }
+
+                    await ChatClient.MarcarComoLeido(msg.ID_MENSAJE.ToString());
                 }
             }
         }
@@ -490,8 +495,8 @@ namespace CymeTec.Services
         }
 
         /// <summary>
-        /// Membership is a substring test on the whole string, so id 12 counts as present when the
-        /// list contains 123. auvVigentes null throws and is swallowed.
+        /// Keeps the AUVs whose whole id is one of the comma-separated ids of auvVigentes.
+        /// auvVigentes null throws and is swallowed.
         /// </summary>
         public async Task VerificarAUVs(string auvVigentes)
         {
@@ -499,7 +504,7 @@ namespace CymeTec.Services
             {
                 foreach (AUV auv in Auvs.ToList())
                 {
-                    if (!auvVigentes.Contains(auv.IdAUV.ToString().Trim()))
+                    if (!auvVigentes.Split(',').Any(x => x.Trim() == auv.IdAUV.ToString()))
                     {
                         Auvs.Remove(auv);
                         await SQLiteMensajeStore.Instance.DeleteAuvAsync(auv.IdAUV).ConfigureAwait(false);

@@ -154,7 +154,7 @@ namespace CymeTec.Services
                     SqliteCommand deleteCommand = new()
                     {
                         Connection = db,
-                        CommandText = "DELETE FROM OPERATIVO WHERE parametro = @resumen"
+                        CommandText = "DELETE FROM OPERATIVO WHERE parametro < @resumen"
                     };
                     deleteCommand.Parameters.AddWithValue("@resumen", item.PARAMETRO);
                     _ = await deleteCommand.ExecuteNonQueryAsync();
@@ -177,7 +177,7 @@ namespace CymeTec.Services
                     SqliteCommand deleteCommand = new()
                     {
                         Connection = db,
-                        CommandText = "DELETE FROM OPERATIVO WHERE parametro = @resumen"
+                        CommandText = "DELETE FROM OPERATIVO WHERE parametro < @resumen"
                     };
                     deleteCommand.Parameters.AddWithValue("@resumen", resumen);
                     _ = await deleteCommand.ExecuteNonQueryAsync();

@@ -136,9 +136,8 @@ namespace CymeTec.Services
         }
 
         /// <summary>
-        /// Insert-only: an existing document id makes the first INSERT throw, the outer catch
-        /// swallows it, and neither the document nor its images change. For a new id, the images
-        /// are rewritten on the same connection.
+        /// Replaces the stored row of the document, then rewrites its images on the same
+        /// connection.
         /// </summary>
         public async Task AddDocumentAsync(Documento item)
         {
@@ -147,6 +146,14 @@ namespace CymeTec.Services
                 using (SqliteConnection db = new SqliteConnection($"Filename={path}"))
                 {
                     db.Open();
+
+                    SqliteCommand deleteCommand = new SqliteCommand
+                    {
+                        Connection = db,
+                        CommandText = "DELETE FROM DOCUMENTO WHERE id = @id;"
+                    };
+                    deleteCommand.Parameters.AddWithValue("@id", item.ID);
+                    await deleteCommand.ExecuteNonQueryAsync();
 
                     SqliteCommand insertCommand = new SqliteCommand
                     {

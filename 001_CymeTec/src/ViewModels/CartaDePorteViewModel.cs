@@ -153,7 +153,8 @@ namespace CymeTec.ViewModels
                                 CTG = op2.CTG,
                                 Vagon = op2.VAGON,
                                 TBrutas = Math.Round(Convert.ToDouble(op2.TBRUTAS) / 1000, 1),
-                                Orden = lstCPes.Count + 1
+                                Orden = lstCPes.Count + 1,
+                                Download = DataStoreCartasDePorte.Instance.Existe(op2.CTG.ToString())
                             });
                         }
 

@@ -53,7 +53,7 @@ namespace CymeTec.ViewModels
             ViewBar = kms && velocidad;
             if (!kms || !velocidad)
             { 
-                Opcion = !kms ? 1 : 0;
+                Opcion = kms ? 1 : 0;
                 return;
             }
             if (kms && velocidad)
