@@ -17,6 +17,14 @@ public class DocumentosTests
 
     static int Pedidas(int imagen) => Telefono.Control.Peticiones.Count(p => p.Ruta == "/api/Documentos/ObtenerImagen" && p.Cuerpo.Contains(imagen.ToString()));
 
+    /// <summary>The user taps the first document and its images popup opens.</summary>
+    static async Task<ImagenesViewModel> VerImagenes(DocumentosViewModel vm)
+    {
+        await Telefono.EnUi(() => vm.OpenImageCommand.Execute(vm.Documentos[0]));
+        await Telefono.EsperarPantalla("popup: ViewImagesPopup");
+        return await Telefono.EnUi(() => (ImagenesViewModel)Phone.Popups.OfType<Views.ViewImagesPopup>().Single().BindingContext);
+    }
+
     [Fact]
     public async Task LosDocumentosSeTraenConSusImagenesSoloSiCambianYSeGuardan()
     {
@@ -48,9 +56,7 @@ public class DocumentosTests
         Assert.Equal(1, Pedidas(img1));
         Assert.Equal(2, vm.Documentos[0].IMAGENES.Single(i => i.ID == img2).VERSION);
 
-        await Telefono.EnUi(() => vm.OpenImageCommand.Execute(vm.Documentos[0]));
-        await Telefono.EsperarPantalla("popup: ViewImagesPopup");
-        var imagenes = await Telefono.EnUi(() => (ImagenesViewModel)Phone.Popups.OfType<Views.ViewImagesPopup>().Single().BindingContext);
+        var imagenes = await VerImagenes(vm);
         Assert.Equal(("Licencia", 2), (imagenes.Titulo, imagenes.Imagenes.Count));
 
         // The new version is stored, and shown after a restart with the server down.
@@ -65,9 +71,7 @@ public class DocumentosTests
             pagina = await Telefono.Menu<Pages.DocumentosPage>("Mis documentos");
             vm = await Telefono.EnUi(() => (DocumentosViewModel)pagina.BindingContext);
             await Telefono.Esperar(() => vm.Documentos.Count == 1 && !vm.IsBusy, 20, "el documento guardado");
-            await Telefono.EnUi(() => vm.OpenImageCommand.Execute(vm.Documentos[0]));
-            await Telefono.EsperarPantalla("popup: ViewImagesPopup");
-            imagenes = await Telefono.EnUi(() => (ImagenesViewModel)Phone.Popups.OfType<Views.ViewImagesPopup>().Single().BindingContext);
+            imagenes = await VerImagenes(vm);
             Assert.Equal(nueva, imagenes.Imagenes.Single(i => i.ID == img2).IMAGEN);
         }
         finally
