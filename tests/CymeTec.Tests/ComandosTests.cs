@@ -61,7 +61,7 @@ public class ComandosTests
         await Telefono.Esperar(() => DataStoreMensaje.Instance.Mensajes.Count == 1, 20, "el mensaje");
         var id = (await Telefono.Operar("borrarbase", new { equipo = guid })).GetInt32();
         await Telefono.Esperar(() => Telefono.Control.Acks.Contains(id), 20, "el acuse");
-        await Telefono.Esperar(() => (SQLiteMensajeStore.Instance.GetMessagesAsync().Result ?? new List<Message>()).Count == 0, 20, "la base vacía");
+        await Telefono.Esperar(() => (Task.Run(SQLiteMensajeStore.Instance.GetMessagesAsync).Result ?? new List<Message>()).Count == 0, 20, "la base vacía");
     }
 
     [Theory]

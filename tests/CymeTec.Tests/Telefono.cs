@@ -45,14 +45,19 @@ public class Telefono : IAsyncLifetime
         Olvidar();
     }
 
-    /// <summary>The app's process ends: its connection to the hub goes with it, even one still starting.</summary>
+    /// <summary>
+    /// The app's process ends: its connection to the hub goes with it, even one still starting, a
+    /// pending reconnect connects nothing and what it queued for the UI runs before the next install.
+    /// </summary>
     static async Task Cerrar()
     {
+        typeof(Models.ChatClient).GetField("Corriendo", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
         var campo = typeof(Models.ChatClient).GetField("hubConnection", BindingFlags.Static | BindingFlags.NonPublic);
         if (campo.GetValue(null) is Microsoft.AspNetCore.SignalR.Client.HubConnection conexion)
         {
             campo.SetValue(null, null);
             await conexion.DisposeAsync();
+            await EnUi(() => { });
         }
         await Task.Delay(200);
     }
