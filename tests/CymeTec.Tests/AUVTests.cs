@@ -66,6 +66,11 @@ public class AUVTests
         Assert.Equal(new[] { (501L, 1), (502L, 0) }, vm.Auvs.Select(a => (a.IdAUV, a.Estado)).OrderBy(a => a));
         Assert.Equal(2, (await SQLiteMensajeStore.Instance.GetAUVAsync()).Count());
 
+        // 502 comes again with other speeds: the phone stores the new text.
+        id = (await Telefono.Operar("auv", new { equipo = guid, texto = Texto(502, "501", tramos: "10@15@30@20@50") })).GetInt32();
+        await Telefono.Esperar(() => Telefono.Control.Acks.Contains(id), 20, "el acuse de la AUV cambiada");
+        Assert.EndsWith("10@15@30@20@50", (await SQLiteMensajeStore.Instance.GetAUVAsync()).Single(a => a.ID == 502).AUV);
+
         await Telefono.EnUi(() => Telefono.Buscar<RadioButton>(pagina, "rbMensajes").IsChecked = true);
         Assert.Equal((true, false), await Telefono.EnUi(() => (chat.IsVisible, vista.IsVisible)));
     }

@@ -134,5 +134,10 @@ public class MensajeriaTests
 
         var guardado = ds.Mensajes.Single(m => m.ID_MENSAJE_MOBILE == movil);
         Assert.Equal((3, "Texto"), (guardado.ESTADO, guardado.CUERPO));
+
+        // An incoming message that carries the same mobile id is stored apart from the sent one.
+        await await Telefono.EnUi(() => ds.AgregarMensaje(new Message { DIRECCION = "S", ID_MENSAJE = 9001, ID_MENSAJE_MOBILE = movil, ID_TIPO_MENSAJE = 1, CUERPO = "Recibido", ESTADO = 2, FECHA_ALTA = DateTime.Now }));
+        await Telefono.Esperar(() => Task.Run(SQLiteMensajeStore.Instance.GetMessagesAsync).Result.Any(m => m.DIRECCION == "S" && m.CUERPO == "Recibido"), 20, "el recibido guardado");
+        Assert.Equal("Texto", (await SQLiteMensajeStore.Instance.GetMessagesAsync()).Single(m => m.DIRECCION == "E" && m.ID_MENSAJE_MOBILE == movil).CUERPO);
     }
 }

@@ -72,7 +72,7 @@ namespace CymeTec.Models
                 AUVReceived?.Invoke(null, message);
             });
 
-            hubConnection?.On<string, Dictionary<string,string>>("ReceiveCodigo", (codigo, parametros) =>
+            hubConnection?.On<string, Dictionary<string,string>>("ReceiveCodigo", async (codigo, parametros) =>
             {
                 try
                 {
@@ -80,7 +80,7 @@ namespace CymeTec.Models
                     {
                         if (!MainThread.IsMainThread)
                         {
-                            MainThread.BeginInvokeOnMainThread(() =>
+                            await MainThread.InvokeOnMainThreadAsync(() =>
                             {
                                 UpdateParams(codigo, parametros);
                             });
@@ -504,7 +504,8 @@ namespace CymeTec.Models
 
         public static async Task EnviarRecibido(Message message)
         {
-            await hubConnection?.InvokeAsync("SendAck", message);            
+            if (hubConnection != null)
+                await hubConnection.InvokeAsync("SendAck", message);
         }
 
 

@@ -97,9 +97,7 @@ namespace CymeTec.Services
                     Auvs.Add(auv);
                     if (!inicio)
                     {
-                        // The row is written from the old instance's fields, not from the incoming
-                        // auv.
-                        await SQLiteMensajeStore.Instance.UpdateAuvAsync(existe.IdAUV, existe.auvTexto, existe.Estado).ConfigureAwait(false);
+                        await SQLiteMensajeStore.Instance.UpdateAuvAsync(auv.IdAUV, auv.auvTexto, auv.Estado).ConfigureAwait(false);
                     }
                 }
 
@@ -308,6 +306,7 @@ namespace CymeTec.Services
             }
             catch (Exception ex)
             {
+                enviandoMsj = false;
             }
         }
 
@@ -586,7 +585,7 @@ namespace CymeTec.Services
                 await Task.Delay(5000);
                 await ChatClient.Connect();
             }
-            Activated?.Invoke(sender, !success);
+            Activated?.Invoke(sender, success);
 
             // Pending messages and logs are flushed only on a device whose Codigo matches the
             // registration code.

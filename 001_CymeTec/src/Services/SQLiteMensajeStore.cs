@@ -59,107 +59,113 @@ namespace CymeTec.Services
                 return;
 
             await semaforo.WaitAsync();
+            try
+            {
             
-            // Removes every other "mensajes.*.db" file in the app data folder, so only the file
-            // for the current DBPath survives.
-            foreach (string file in Directory.GetFiles(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, "mensajes.*.db"))
-            {
-                if (file != path)
+                // Removes every other "mensajes.*.db" file in the app data folder, so only the file
+                // for the current DBPath survives.
+                foreach (string file in Directory.GetFiles(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, "mensajes.*.db"))
                 {
-                    File.Delete(file);
+                    if (file != path)
+                    {
+                        File.Delete(file);
                    
+                    }
                 }
-            }
 
            
 
 
-            if (!File.Exists(path))
-            {
-                // File.Create returns an open stream that is never disposed, so the handle stays
-                // open until it is finalized.
-                File.Create(path);
-            }
+                if (!File.Exists(path))
+                {
+                    File.Create(path).Dispose();
+                }
 
            
-            using (var db = new SqliteConnection($"Filename={path}"))
-            {
-                db.Open();
-
-                // Errors here are swallowed. A failed CREATE is silent, and later queries fail
-                // against missing tables instead.
-                try
-                {
-                    String tableCommand = "CREATE TABLE IF NOT " +
-                        "EXISTS MENSAJE ( " +
-                        "  id INTEGER,  " +
-                        "  id_server INTEGER,  " +
-                        "  id_tipo INTEGER NULL,  " +
-                        "  cuerpo TEXT NULL,  " +
-                        "  estado INTEGER NULL,  " +
-                        "  direccion TEXT NULL,  " +
-                        "  fecha_alta INTEGER NULL, " +
-                        " fecha_envio INTEGER NULL, " +
-                        " fecha_lectura INTEGER NULL, " +
-                        "  PRIMARY KEY (id, id_server) " +
-                        ")";
-                    await new SqliteCommand(tableCommand, db).ExecuteNonQueryAsync();
-
-                    tableCommand = "CREATE TABLE IF NOT " +
-                          "EXISTS AUV ( " +
-                          "  id INTEGER PRIMARY KEY,  " +
-                          "  auv TEXT NULL, " +
-                          " estado INTEGER NULL " +
-                          ")";
-                    await new SqliteCommand(tableCommand, db).ExecuteNonQueryAsync();
-                }
-                catch (Exception ex)
-                {
-
-                }
-
-
-
-
-                await db.CloseAsync();
-            }
-
-            // The log database lives beside the message one and uses the tag "log" in the same
-            // DBPath format.
-            if (Configuracion.DBPath != null)
-            {
-                using (var db = new SqliteConnection($"Filename={String.Format(Configuracion.DBPath, "log")}"))
+                using (var db = new SqliteConnection($"Filename={path}"))
                 {
                     db.Open();
 
+                    // A failed CREATE is logged, and later queries fail against missing tables.
                     try
                     {
                         String tableCommand = "CREATE TABLE IF NOT " +
-                            "EXISTS LOGS ( " +
-                            "  fecha INTEGER,  " +
-                            "  funcion VARCHAR(200) NULL,  " +
-                            "  descripcion TEXT NULL " +
+                            "EXISTS MENSAJE ( " +
+                            "  id INTEGER,  " +
+                            "  id_server INTEGER,  " +
+                            "  id_tipo INTEGER NULL,  " +
+                            "  cuerpo TEXT NULL,  " +
+                            "  estado INTEGER NULL,  " +
+                            "  direccion TEXT NULL,  " +
+                            "  fecha_alta INTEGER NULL, " +
+                            " fecha_envio INTEGER NULL, " +
+                            " fecha_lectura INTEGER NULL, " +
+                            "  PRIMARY KEY (id, id_server) " +
                             ")";
+                        await new SqliteCommand(tableCommand, db).ExecuteNonQueryAsync();
+
+                        tableCommand = "CREATE TABLE IF NOT " +
+                              "EXISTS AUV ( " +
+                              "  id INTEGER PRIMARY KEY,  " +
+                              "  auv TEXT NULL, " +
+                              " estado INTEGER NULL " +
+                              ")";
                         await new SqliteCommand(tableCommand, db).ExecuteNonQueryAsync();
                     }
                     catch (Exception ex)
                     {
-
+                        AddLog(new Log()
+                        {
+                            funcion = "CreateDatabase",
+                            descripcion = ex.Message,
+                            fecha = DateTime.Now
+                        });
                     }
-
 
 
 
 
                     await db.CloseAsync();
                 }
+
+                // The log database lives beside the message one and uses the tag "log" in the same
+                // DBPath format.
+                if (Configuracion.DBPath != null)
+                {
+                    using (var db = new SqliteConnection($"Filename={String.Format(Configuracion.DBPath, "log")}"))
+                    {
+                        db.Open();
+
+                        try
+                        {
+                            String tableCommand = "CREATE TABLE IF NOT " +
+                                "EXISTS LOGS ( " +
+                                "  fecha INTEGER,  " +
+                                "  funcion VARCHAR(200) NULL,  " +
+                                "  descripcion TEXT NULL " +
+                                ")";
+                            await new SqliteCommand(tableCommand, db).ExecuteNonQueryAsync();
+                        }
+                        catch (Exception ex)
+                        {
+
+                        }
+
+
+
+
+
+                        await db.CloseAsync();
+                    }
+                }
+
+
+
             }
-
-
-
-            // Reached only if nothing above throws. An exception from the file or open steps
-            // leaves the semaphore held.
-            semaforo.Release();
+            finally
+            {
+                semaforo.Release();
+            }
 
             return;
 
@@ -204,7 +210,8 @@ namespace CymeTec.Services
                         selectCommand.Connection = db;
 
                         // Use parameterized query to prevent SQL injection attacks
-                        selectCommand.CommandText = "SELECT COUNT(*) FROM MENSAJE WHERE (direccion = 'E' AND id = @id) OR (direccion = 'S' AND id_server = @id_server);";
+                        selectCommand.CommandText = "SELECT COUNT(*) FROM MENSAJE WHERE direccion = @direccion AND ((direccion = 'E' AND id = @id) OR (direccion = 'S' AND id_server = @id_server));";
+                        selectCommand.Parameters.AddWithValue("@direccion", item.DIRECCION);
                         selectCommand.Parameters.AddWithValue("@id", item.ID_MENSAJE_MOBILE);
                         selectCommand.Parameters.AddWithValue("@id_server", item.ID_MENSAJE);
 
@@ -233,17 +240,18 @@ namespace CymeTec.Services
                             {
                                 // AND binds tighter than OR, so this WHERE matches the same rows
                                 // as the parenthesized SELECT above.
-                                selectCommand.CommandText = "UPDATE MENSAJE SET id = @id, id_server = @id_server, id_tipo = @id_tipo, estado = @estado, fecha_envio = @fecha_envio, fecha_lectura = @fecha_lectura WHERE  direccion = 'E' AND id = @id OR direccion = 'S' AND id_server = @id_server;";
+                                selectCommand.CommandText = "UPDATE MENSAJE SET id = @id, id_server = @id_server, id_tipo = @id_tipo, estado = @estado, fecha_envio = @fecha_envio, fecha_lectura = @fecha_lectura WHERE direccion = @direccion AND (direccion = 'E' AND id = @id OR direccion = 'S' AND id_server = @id_server);";
                             }
                             else
                             {
-                                selectCommand.CommandText = "UPDATE MENSAJE SET id = @id, id_server = @id_server, id_tipo = @id_tipo, cuerpo = @cuerpo, estado = @estado, fecha_envio = @fecha_envio, fecha_lectura = @fecha_lectura WHERE  direccion = 'E' AND id = @id OR direccion = 'S' AND id_server = @id_server;";
+                                selectCommand.CommandText = "UPDATE MENSAJE SET id = @id, id_server = @id_server, id_tipo = @id_tipo, cuerpo = @cuerpo, estado = @estado, fecha_envio = @fecha_envio, fecha_lectura = @fecha_lectura WHERE direccion = @direccion AND (direccion = 'E' AND id = @id OR direccion = 'S' AND id_server = @id_server);";
                                 selectCommand.Parameters.AddWithValue("@cuerpo", item.CUERPO);
                             }
 
                             selectCommand.Parameters.AddWithValue("@id", item.ID_MENSAJE_MOBILE);
                             selectCommand.Parameters.AddWithValue("@id_server", item.ID_MENSAJE);
                             selectCommand.Parameters.AddWithValue("@id_tipo", item.ID_TIPO_MENSAJE);
+                            selectCommand.Parameters.AddWithValue("@direccion", item.DIRECCION);
 
                             selectCommand.Parameters.AddWithValue("@estado", item.ESTADO);
                             // Dates are stored as DateTime ticks, e.g. 1 Jan 2000 00:00 becomes
@@ -373,7 +381,12 @@ namespace CymeTec.Services
             }
             catch (Exception e)
             {
-
+                AddLog(new Log()
+                {
+                    funcion = "GetMessagesAsync",
+                    descripcion = e.Message,
+                    fecha = DateTime.Now
+                });
             }
             finally
             {
@@ -499,7 +512,12 @@ namespace CymeTec.Services
             }
             catch (Exception e)
             {
-
+                AddLog(new Log()
+                {
+                    funcion = "DeleteAuvAsync",
+                    descripcion = e.Message,
+                    fecha = DateTime.Now
+                });
             }
 
             semaforo.Release();
@@ -586,10 +604,10 @@ namespace CymeTec.Services
         }
 
         /// <summary>
-        /// async void: callers cannot await it, and an exception thrown after the first await, such
-        /// as a failed INSERT, cannot be caught by the caller.
+        /// Callers do not await it; a failure, such as a failed INSERT or no DBPath, stays in the
+        /// returned task.
         /// </summary>
-        public async void AddLog(Log item)
+        public async Task AddLog(Log item)
         {
             if (item == null)
                 return;

@@ -13,7 +13,7 @@ namespace CymeTec.ViewModels
     public partial class ChatViewModel : ObservableObject
     {
         [ObservableProperty]
-        private IEnumerable<Message> mensajes;
+        private IEnumerable<Message> mensajes = new ObservableCollection<Message>();
         [ObservableProperty]
         private string texto = string.Empty;
         [ObservableProperty]
@@ -37,8 +37,8 @@ namespace CymeTec.ViewModels
                     msg = Mensajes.FirstOrDefault(x => (message.DIRECCION == "S" && x.ID_MENSAJE == message.ID_MENSAJE) || ( message.DIRECCION == "E" && x.ID_MENSAJE_MOBILE == message.ID_MENSAJE_MOBILE));
                     if (msg != null)
                     {
-                        // The cast relies on Mensajes always being an ObservableCollection, as
-                        // Inicializar and the "CC" case set it; an item assignment then raises a
+                        // The cast relies on Mensajes always being an ObservableCollection, as its
+                        // initial value, Inicializar and the "CC" case set it; an item assignment then raises a
                         // replace notification for that row.
                         var index = ((ObservableCollection<Message>)Mensajes).IndexOf(msg);
                         Task.Delay(500);
