@@ -202,7 +202,7 @@ namespace Android.App
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public virtual void OnDestroy() { }
 
-        /// <summary>As Android: the intent's service is created once and gets OnStartCommand, off the caller's thread.</summary>
+        /// <summary>As Android: the intent's service is created once and gets OnStartCommand on the main thread, after the caller.</summary>
         internal static ComponentName Start(Intent intent)
         {
             Service service;
@@ -213,7 +213,7 @@ namespace Android.App
                     running[intent.Component] = service = (Service)Activator.CreateInstance(intent.Component);
                 id = ++startId;
             }
-            Stubs.Phone.Run(() => service.OnStartCommand(intent, 0, id));
+            _ = Stubs.Phone.OnUi(() => service.OnStartCommand(intent, 0, id));
             return new ComponentName(intent.Component);
         }
 

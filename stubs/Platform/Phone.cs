@@ -118,13 +118,6 @@ public static partial class Phone
         ended.TrySetResult(reason);
     }
 
-    /// <summary>Runs work off the UI thread, as a background thread of the phone.</summary>
-    public static void Run(Action action) => Task.Run(() =>
-    {
-        try { action(); }
-        catch (Exception e) { Show("error", e.Message); }
-    });
-
     public static Task OnUi(Action action) => OnUi(() => { action(); return Task.FromResult(0); });
 
     public static Task OnUi(Func<Task> action) => OnUi(async () => { await action(); return 0; });

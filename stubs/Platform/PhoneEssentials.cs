@@ -205,7 +205,14 @@ public static partial class Phone
 
         public Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Position);
 
-        public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Task.FromResult(Position);
+        /// <summary>With no fix, the GPS keeps looking until the request's timeout, as a phone's does.</summary>
+        public async Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken)
+        {
+            var limite = DateTime.Now + request.Timeout;
+            while (Position == null && DateTime.Now < limite && !cancelToken.IsCancellationRequested)
+                await Task.Delay(100);
+            return Position;
+        }
 
         public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request) => Task.FromResult(IsListeningForeground = true);
 

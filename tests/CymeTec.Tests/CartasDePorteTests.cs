@@ -86,9 +86,13 @@ public class CartasDePorteTests
         Assert.Equal((3, 0), (Op(vm, 11).Count, Op(vm, 12).Count));
         await Telefono.EnUi(() => vm.ExpandCommand.Execute(Op(vm, 12)));
 
-        var carta = Op(vm, 11)[0];
-        await Telefono.EnUi(() => vm.DownloadCommand.Execute(carta));
+        // The user pulls to refresh, with a wagon in the search box, while its PDF comes down.
+        var (operativo, carta) = (Op(vm, 11), Op(vm, 11)[0]);
+        await Telefono.EnUi(() => { vm.Filtro = carta.Vagon.ToString(); vm.DownloadCommand.Execute(carta); vm.RefreshCommand.Execute(null); });
         await Telefono.Esperar(() => carta.Download, 20, "la carta descargada");
+        await Telefono.Esperar(() => !vm.IsBusy && vm.ConDatos && Op(vm, 11) != operativo && Op(vm, 11)[0].Download, 20, "la lista refrescada");
+        Assert.Equal((1, 0), (Op(vm, 11).Count, Op(vm, 12).Count));
+        await Telefono.EnUi(() => vm.Filtro = "");
         var archivo = Path.Combine(FileSystem.CacheDirectory, "CTGs", carta.CTG + ".pdf");
         Assert.StartsWith("%PDF", File.ReadAllText(archivo));
         Assert.Contains("abre archivo: " + archivo, Phone.Screen);
@@ -97,13 +101,18 @@ public class CartasDePorteTests
         await Telefono.EnUi(() => vm.DownloadAllCommand.Execute(Op(vm, 12)));
         await Telefono.EsperarPantalla("notificación: Se descargaron todas las CTG", 30);
         Assert.Contains("notificación: Descargando operativo (12) [1/2]", Phone.Screen);
-        await Telefono.Esperar(() => Op(vm, 12).SinFiltro.All(c => File.Exists(Path.Combine(FileSystem.CacheDirectory, "CTGs", c.CTG + ".pdf"))), 20, "todas las cartas");
+        Assert.All(Op(vm, 12).SinFiltro, c => Assert.True(File.Exists(Path.Combine(FileSystem.CacheDirectory, "CTGs", c.CTG + ".pdf"))));
+        // The downloads and the service's teardown leave the UI thread free.
+        var reloj = System.Diagnostics.Stopwatch.StartNew();
+        await Telefono.EnUi(() => { });
+        Assert.True(reloj.Elapsed < TimeSpan.FromSeconds(2), $"la interfaz tardó {reloj.Elapsed}");
 
         // The other summary goes; the rows whose PDF is on the phone keep their view button.
         Phone.Answer(true);
         await Telefono.EnUi(() => vm.RemoveCommand.Execute(Op(vm, 21)));
         await Telefono.Esperar(() => vm.Operativos.Count == 2 && !vm.IsBusy, 20, "el resumen quitado");
         Assert.Equal(new[] { true, false, false, true, true }, await Telefono.EnUi(() => Op(vm, 11).SinFiltro.Concat(Op(vm, 12).SinFiltro).Select(c => c.Download).ToArray()));
+        Assert.Equal(new[] { numero }, (await Services.SQLiteCTGStore.Instance.GetOperativosAsync()).Select(o => o.PARAMETRO).Distinct());
     }
 
     [Fact]

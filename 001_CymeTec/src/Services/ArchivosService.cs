@@ -28,62 +28,66 @@ namespace CymeTec.Services
         [return: GeneratedEnum]
         public override StartCommandResult OnStartCommand(Intent? intent, [GeneratedEnum] StartCommandFlags flags, int startId)
         {
-            // On "DESCARGAR" it walks the stored operativo, posting progress after each item, then
-            // queues a "CANCELAR" start to tear down.
+            // On "DESCARGAR" it walks the stored operativo off the main thread, posting progress
+            // after each item, then queues a "CANCELAR" start to tear down.
             if (intent != null && intent.Action == "DESCARGAR")
             {
-                NotificationChannel channel = new NotificationChannel(CANAL_NOT, "Descargando cartas de porte", NotificationImportance.High);
+                _ = Task.Run(async () =>
+                {
+                    NotificationChannel channel = new NotificationChannel(CANAL_NOT, "Descargando cartas de porte", NotificationImportance.High);
 
-                // Without an operativo the bar still shows against 10 and then jumps straight to
-                // the finished state.
-                int total = 10;
-                if (op != null) total = op.Count;
-                RegisterNotification(0, total, channel);
-                int i = 0;
-                if (op != null)
-                {
-                    foreach (var item in op.SinFiltro)
+                    // Without an operativo the bar still shows against 10 and then jumps straight to
+                    // the finished state.
+                    int total = 10;
+                    if (op != null) total = op.Count;
+                    RegisterNotification(0, total, channel);
+                    int i = 0;
+                    if (op != null)
                     {
-                        // The task is discarded, so the counter advances when the request starts,
-                        // not when the PDF is saved.
-                        _ = GetArchivo(item.CTG.ToString());
-                        i++;
-                        RegisterNotification(i, total, channel);
-                        // Spaces out the requests by half a second each, so 20 items take about 10
-                        // seconds on this thread.
-                        Thread.Sleep(TimeSpan.FromMilliseconds(500));
+                        foreach (var item in op.SinFiltro)
+                        {
+                            // The counter advances once the PDF is saved.
+                            await GetArchivo(item.CTG.ToString());
+                            i++;
+                            RegisterNotification(i, total, channel);
+                            // Spaces out the requests by half a second each.
+                            await Task.Delay(TimeSpan.FromMilliseconds(500));
+                        }
+                        RegisterNotification(total, total, channel);
                     }
-                    RegisterNotification(total, total, channel);
-                }
-                // An index past total switches the notification to the finished text with no
-                // progress bar and not ongoing.
-                RegisterNotification(total + 1, total, channel);
-                Intent servicio = new Intent(context, typeof(ArchivosService));
-                servicio.SetAction("CANCELAR");
-                // Android 8 (Oreo) and later require StartForegroundService for starting a service
-                // from the background.
-                if (Build.VERSION.SdkInt >= BuildVersionCodes.Oreo)
-                {
-                    context.StartForegroundService(servicio);
-                }
-                else
-                {
-                    context.StartService(servicio);
-                }
+                    // An index past total switches the notification to the finished text with no
+                    // progress bar and not ongoing.
+                    RegisterNotification(total + 1, total, channel);
+                    Intent servicio = new Intent(context, typeof(ArchivosService));
+                    servicio.SetAction("CANCELAR");
+                    // Android 8 (Oreo) and later require StartForegroundService for starting a service
+                    // from the background.
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.Oreo)
+                    {
+                        context.StartForegroundService(servicio);
+                    }
+                    else
+                    {
+                        context.StartService(servicio);
+                    }
+                });
             }
             else if (intent != null && intent.Action == "CANCELAR")
             {
-                try
+                _ = Task.Run(async () =>
                 {
-                    // Leaves the finished notification visible for 5 seconds before removing the
-                    // foreground state.
-                    System.Threading.Thread.Sleep(TimeSpan.FromSeconds(5));
-                    StopForeground(true);
-                    StopSelfResult(startId);
-                }
-                catch (System.Exception)
-                {
-                }
+                    try
+                    {
+                        // Leaves the finished notification visible for 5 seconds before removing the
+                        // foreground state.
+                        await Task.Delay(TimeSpan.FromSeconds(5));
+                        StopForeground(true);
+                        StopSelfResult(startId);
+                    }
+                    catch (System.Exception)
+                    {
+                    }
+                });
             }
             // Sticky asks the system to restart the service after it is killed, with a null intent
             // that neither branch handles.

@@ -61,8 +61,7 @@ namespace CymeTec.Services
                         cal = GeolocationAccuracy.Best;
                         break;
                 }
-                // The argument is read as seconds, so the timeout is 5000 s, not 5 s.
-                var request = new GeolocationRequest(cal, TimeSpan.FromSeconds(5000));
+                var request = new GeolocationRequest(cal, TimeSpan.FromMilliseconds(5000));
                 actual = await Geolocation.GetLocationAsync(request);
             }
             catch (FeatureNotSupportedException) { }

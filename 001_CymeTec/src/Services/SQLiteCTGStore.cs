@@ -49,8 +49,7 @@ namespace CymeTec.Services
 
             if (!File.Exists(path))
             {
-                // The FileStream returned is not disposed here.
-                File.Create(path);
+                File.Create(path).Dispose();
             }
 
             using (SqliteConnection db = new($"Filename={path}"))
@@ -128,7 +127,7 @@ namespace CymeTec.Services
                     // Dates are stored as tick strings; FECHA must have a value or this throws and
                     // the save is skipped.
                     insertCommand.Parameters.AddWithValue("@fecha", item.FECHA.Value.Ticks.ToString());
-                    insertCommand.Parameters.AddWithValue("@destino", item.DESTINO);
+                    insertCommand.Parameters.AddWithValue("@destino", (object)item.DESTINO ?? DBNull.Value);
                     insertCommand.Parameters.AddWithValue("@vagon", item.VAGON);
                     insertCommand.Parameters.AddWithValue("@ctg", item.CTG);
                     insertCommand.Parameters.AddWithValue("@tbrutas", item.TBRUTAS);
@@ -154,7 +153,7 @@ namespace CymeTec.Services
                     SqliteCommand deleteCommand = new()
                     {
                         Connection = db,
-                        CommandText = "DELETE FROM OPERATIVO WHERE parametro < @resumen"
+                        CommandText = "DELETE FROM OPERATIVO WHERE parametro = @resumen"
                     };
                     deleteCommand.Parameters.AddWithValue("@resumen", item.PARAMETRO);
                     _ = await deleteCommand.ExecuteNonQueryAsync();
@@ -177,7 +176,7 @@ namespace CymeTec.Services
                     SqliteCommand deleteCommand = new()
                     {
                         Connection = db,
-                        CommandText = "DELETE FROM OPERATIVO WHERE parametro < @resumen"
+                        CommandText = "DELETE FROM OPERATIVO WHERE parametro = @resumen"
                     };
                     deleteCommand.Parameters.AddWithValue("@resumen", resumen);
                     _ = await deleteCommand.ExecuteNonQueryAsync();

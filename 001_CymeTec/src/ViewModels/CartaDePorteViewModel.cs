@@ -39,13 +39,13 @@ namespace CymeTec.ViewModels
 
 
 
-        void Ds_CPChanged(object sender, EventArgs e)
+        async void Ds_CPChanged(object sender, EventArgs e)
         {
-            // Blocks the calling thread until a single-file download finishes, so the list is not
-            // rebuilt while a Cpe is being updated.
+            // Waits, without blocking the thread, until a single-file download finishes, so the
+            // list is not rebuilt while a Cpe is being updated.
             while (ocupado) 
             {
-                Thread.Sleep(2000);
+                await Task.Delay(2000);
             }
             // ConDatos is lowered for the whole rebuild and raised again only after Operativos has
             // been refilled.
@@ -88,7 +88,7 @@ namespace CymeTec.ViewModels
                         });
                     }
 
-                    Operativos.Add(new Operativo(op.PARAMETRO, op.NROOPERATIVO, op.DESTINO, op.TONEL, op.VAGONES, lstCPes, string.Empty));
+                    Operativos.Add(new Operativo(op.PARAMETRO, op.NROOPERATIVO, op.DESTINO, op.TONEL, op.VAGONES, lstCPes, Filtro));
                 }
             }
             SinDatos = Operativos.Count == 0;
@@ -99,11 +99,11 @@ namespace CymeTec.ViewModels
         [RelayCommand]
         public async Task Refresh(string resumen = null)
         {
-            // Waits, blocking the thread, for any rebuild or download to end before asking the
-            // store to refresh, which in turn raises CPChanged.
+            // Waits, without blocking the thread, for any rebuild or download to end before asking
+            // the store to refresh, which in turn raises CPChanged.
             while (IsBusy || ocupado)
             {
-                Thread.Sleep(2000);
+                await Task.Delay(2000);
             }
             ConDatos = false;
 
