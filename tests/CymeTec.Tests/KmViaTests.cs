@@ -105,16 +105,30 @@ public class KmViaTests
 
         await Telefono.EnUi(() => vm.Opcion = 0);
         var grafico = await Telefono.EnUi(() => (GraficoVelocidadViewModel)vm.Pagina.BindingContext);
+        List<OxyPlot.DataPoint> Limites() => (List<OxyPlot.DataPoint>)grafico.ChartModel.Series.OfType<LineSeries>().Single().ItemsSource;
+
+        // With no GPS fix the chart shows the limits on their own km.
+        await Telefono.Esperar(() => grafico.Division == "D1", 20, "la división sin posición");
+        Assert.Equal(new[] { 10.0, 12.0, 12.0, 14.0 }, await Telefono.EnUi(() => Limites().Select(p => p.Y).ToArray()));
+
         await Phone.SetPosition(Lat0 + 2.5 * Paso, Lon + 2.5 * Paso, speedMetersPerSecond: 10);
         await Telefono.Esperar(() => grafico.Division == "D1" && Math.Abs(grafico.KmActual - 12.5) < 0.01, 30, "la posición en el gráfico");
 
         await Telefono.EnUi(() =>
         {
             Assert.Equal(36, grafico.Velocidad);
-            var limites = (List<OxyPlot.DataPoint>)grafico.ChartModel.Series.OfType<LineSeries>().Single().ItemsSource;
-            Assert.Equal(new[] { (40.0, 10.0), (40.0, 12.0), (60.0, 12.0), (60.0, 14.0) }, limites.Select(p => (p.X, p.Y)));
+            Assert.Equal(new[] { (40.0, 10.0), (40.0, 12.0), (60.0, 12.0), (60.0, 14.0) }, Limites().Select(p => (p.X, p.Y)));
             var punto = ((List<ScatterPoint>)grafico.ChartModel.Series.OfType<ScatterSeries>().Single().ItemsSource).Single();
             Assert.Equal((36.0, 12.5), (punto.X, Math.Round(punto.Y, 2)));
+        });
+
+        // The train turns back: the km axis follows it to the negative side, with all its limits.
+        await Phone.SetPosition(Lat0 + 1.5 * Paso, Lon + 1.5 * Paso, speedMetersPerSecond: 10);
+        await Telefono.Esperar(() => grafico.Division == "D1" && Math.Abs(grafico.KmActual - 11.5) < 0.01, 30, "el tren en sentido contrario");
+        await Telefono.EnUi(() =>
+        {
+            Assert.Equal(new[] { -10.0, -12.0, -12.0, -14.0 }, Limites().Select(p => p.Y));
+            Assert.InRange(grafico.ChartModel.Axes[0].AbsoluteMinimum, double.MinValue, -14);
         });
 
         await Telefono.EnUi(() => vm.ResetCommand.Execute(null));

@@ -298,16 +298,17 @@ namespace CymeTec.Services
 
         async Task Correr()
         {
-            try
+            isRunning = true;
+            while (isRunning)
             {
-                isRunning = true;
-                while (isRunning)
+                // A failed fix or lookup skips this turn; the loop keeps publishing positions.
+                try
                 {
                     await ObtenerPosicion();
-                    await Task.Delay(Configuracion.PositionTimeOut);
                 }
+                catch (Exception) { }
+                await Task.Delay(Configuracion.PositionTimeOut);
             }
-            catch (Exception) { }
         }
 
         public async Task<bool> GetTraza() {

@@ -58,9 +58,7 @@ namespace CymeTec.Services
 
             if (!System.IO.File.Exists(path))
             {
-                // The stream returned by File.Create is never disposed, so the file handle stays
-                // open until finalization.
-                System.IO.File.Create(path);
+                System.IO.File.Create(path).Dispose();
             }
             using (SqliteConnection db =
               new SqliteConnection($"Filename={path}"))

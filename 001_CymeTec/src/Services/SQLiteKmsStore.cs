@@ -68,8 +68,7 @@ namespace CymeTec.Services
 
             if (!System.IO.File.Exists(path))
             {
-                // The FileStream is left undisposed.
-                System.IO.File.Create(path);
+                System.IO.File.Create(path).Dispose();
             }
             using (SqliteConnection db =
               new SqliteConnection($"Filename={path}"))

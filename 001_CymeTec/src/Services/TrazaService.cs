@@ -71,11 +71,11 @@ namespace CymeTec.Services
             notificationManager.CreateNotificationChannel(channel);
             
             Android.App.Notification notification = new Notification.Builder(this, CANAL_NOT)
-                .SetProgress(0, 0, true)
+                .SetProgress(0, 0, string.IsNullOrEmpty(texto))
                 .SetContentTitle(string.IsNullOrEmpty(texto) ? "Descargando traza" : texto)
                 .SetSmallIcon(Resource.Drawable.notification_icon)
                 .SetAutoCancel(true)
-                .SetOngoing(true)
+                .SetOngoing(string.IsNullOrEmpty(texto))
                 .SetOnlyAlertOnce(true)
                 .Build();
             // This call must come soon after StartForegroundService, or Android stops the app.
@@ -112,6 +112,7 @@ namespace CymeTec.Services
         {
             dskm = DataStoreKm.Instance;
             if (dskm != null) {
+                App.Current.HandlerChanged -= Current_HandlerChanged;
                 Intent serviceIntent = new Intent(context, typeof(TrazaService));
                 serviceIntent.SetAction("DESCARGAR");
                 if (Build.VERSION.SdkInt >= BuildVersionCodes.O)

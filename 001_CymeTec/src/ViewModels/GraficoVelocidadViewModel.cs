@@ -319,11 +319,10 @@ namespace CymeTec.ViewModels
                     var lista_corregida = new List<DataPoint>();
                     for (int i = 0; i < divisional.Limites.Count; i++)
                     {
-                        // Each limit's km is re-signed to match the current position: the sign of
-                        // Actual.Y times the absolute km. A point stored as 120 is drawn at -120
-                        // when the train runs with DIRECCION -1, so limits and marker share one
-                        // axis.
-                        lista_corregida.Add(new DataPoint(divisional.Limites[i].X, (divisional.Actual.Y / (Math.Abs(divisional.Actual.Y))) * Math.Abs(divisional.Limites[i].Y)));
+                        // Each limit's km is re-signed to match the train's direction (Sentido)
+                        // times the absolute km. A point stored as 120 is drawn at -120 when the
+                        // train runs with DIRECCION -1, so limits and marker share one axis.
+                        lista_corregida.Add(new DataPoint(divisional.Limites[i].X, divisional.Sentido * Math.Abs(divisional.Limites[i].Y)));
                     }
 
 
@@ -425,7 +424,7 @@ namespace CymeTec.ViewModels
 
                 // Agrega puntos al scatter
                 Velocidad = divisional.Actual.X;
-                KmActual = Math.Abs(divisional.Actual.Y);
+                KmActual = divisional.Actual.Y == -9999.0 ? -9999.0 : Math.Abs(divisional.Actual.Y);
                 if (divisional.Actual.IsDefined())
                 {
                     if (divisional.Actual.Y != -9999.0)
@@ -546,6 +545,7 @@ namespace CymeTec.ViewModels
                         foreach (var limite_div in lista_divis)
                         {
                             limite_div.Actual = new OxyPlot.DataPoint(item.VELOCIDAD, (item.DIRECCION * item.KM));
+                            limite_div.Sentido = item.DIRECCION;
                         }
                     }
                 }

@@ -89,7 +89,7 @@ namespace CymeTec.ViewModels
                 }
             }
             //primero es necesario conceder los permisos
-            catch (Exception) { }
+            catch (Exception) { Refreshing = false; }
         }
 
         public async void OnDisappearing()
@@ -122,7 +122,7 @@ namespace CymeTec.ViewModels
                 {
                     // With no km data, the list shows a single "-" / 0 placeholder instead of
                     // stale or empty rows.
-                    if (e.Divisiones.kms == null || (e.Divisiones.kms.Count == 0 && Kms.Count == 0) || (Kms.First().DIV != "-" && Kms.First().KM != 0))
+                    if (e.Divisiones.kms == null || (e.Divisiones.kms.Count == 0 && Kms.Count == 0) || (Kms.First().DIV != "-" || Kms.First().KM != 0))
                     {
                         Kms.Clear();
                         Kms.Add(new km() { DIV = "-", KM = 0 });
