@@ -87,6 +87,8 @@ public partial class App : Application
                 await GetToken();
             });
         }
+        else
+            _ = GetToken();
         // Start-up routing: no GUID opens registration; an unconfirmed code opens confirmation;
         // permission 11 or a session still inside its timeout opens the shell; otherwise login.
         // For example, with SesionTimeOut 8 and FechaSesion at 09:00, the shell opens until 17:00.
@@ -95,7 +97,7 @@ public partial class App : Application
         else
         {
             if (!Configuracion.EsGoogle && 
-                Configuracion.CodigoRegistracion == null || Configuracion.Codigo != Configuracion.CodigoRegistracion)
+                (Configuracion.CodigoRegistracion == null || Configuracion.Codigo != Configuracion.CodigoRegistracion))
                 Current.MainPage = new ConfirmationPage();
             else if (TienePermiso("11") ||
                 Configuracion.FechaSesion.AddHours(Convert.ToDouble(Configuracion.SesionTimeOut)) > DateTime.Now)

@@ -21,7 +21,7 @@ namespace CymeTec
         public override void HandleOnBackPressed()
         {
             var nav = Microsoft.Maui.Controls.Application.Current?.MainPage?.Navigation;
-            // Acts only on the root page with no modal open.
+            // On the root page with no modal open, back leaves the app.
             if (nav != null
                 && nav.NavigationStack.Count <= 1
                 && nav.ModalStack.Count <= 0)
@@ -39,6 +39,9 @@ namespace CymeTec
                     App.ExitApp();
                 }
             }
+            // Off the root page, back closes the open modal or the pushed page.
+            else if (nav != null)
+                _ = nav.ModalStack.Count > 0 ? nav.PopModalAsync() : nav.PopAsync();
         }
     }
 }

@@ -68,6 +68,7 @@ namespace CymeTec
             Instance = this;
             Context = this;
             OnBackPressedDispatcher.AddCallback(this, new BackPress(this));
+            CreateNotificationChannel();
 
 #if ANDROID
             Platform.Init(this, savedInstanceState);

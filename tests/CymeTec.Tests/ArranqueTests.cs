@@ -11,6 +11,8 @@ public class ArranqueTests
         await Telefono.Instalar();
         await Telefono.Arrancar();
         await Telefono.EsperarPagina<Pages.RegisterPage>();
+        var notificaciones = (Android.App.NotificationManager)MainActivity.Instance.GetSystemService(Android.Content.Context.NotificationService);
+        Assert.Contains("cm_fcm_channel", notificaciones.Channels.Keys);
 
         await Telefono.InstalarConCuenta();
         await Telefono.Reiniciar();

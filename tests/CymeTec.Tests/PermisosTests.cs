@@ -19,4 +19,17 @@ public class PermisosTests
         Configuracion.Permisos = "";
         Assert.False(App.TienePermiso("1"));
     }
+
+    static bool Seguro() => (MainActivity.Instance.Window.Flags & Android.Views.WindowManagerFlags.Secure) != 0;
+
+    [Fact]
+    public async Task ElPermisoCeroBloqueaLasCapturasDePantalla()
+    {
+        var guid = await Telefono.InstalarConCuenta(permisos: "0,1");
+        Assert.True(await Telefono.EnUi(Seguro));
+
+        Telefono.Equipo(guid).Parametros["Permisos"] = "1";
+        await Telefono.Operar("codigo", new { equipo = guid });
+        await Telefono.Esperar(() => !Seguro(), 20, "las capturas permitidas");
+    }
 }

@@ -68,14 +68,14 @@ public partial class ConfirmationPage : ContentPage
             // Si el control se habilita, establecer el enfoque en txtCode1 después de un retraso de 5 segundos.
             if (grdCode.IsEnabled)
             {
-                // The continuation runs on a thread-pool thread, not the UI thread; any exception
-                // from Focus there is swallowed, so the focus may simply not happen.
+                // The continuation runs on a thread-pool thread, so the focus is posted to the UI
+                // thread.
                 Task.Delay(5000).ContinueWith((t) =>
                 {
                     try
                     {
                         // Enfocar el primer campo de entrada de código
-                        txtCode1.Focus();
+                        MainThread.BeginInvokeOnMainThread(() => txtCode1.Focus());
                     }
                     catch (Exception)
                     {

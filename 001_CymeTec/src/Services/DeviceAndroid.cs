@@ -27,7 +27,7 @@ namespace CymeTec.Services
             }
             try
             {
-                if (!bloquear)
+                if (bloquear)
                 {
                     // 8192 is WindowManager FLAG_SECURE, which blocks screenshots and screen
                     // recording of this window.

@@ -158,6 +158,7 @@ namespace CymeTec.ViewModels
             // The button is re-enabled only when the form is still valid.
             ButtonEnabled = Habilitado();
             PermisoChat = App.TienePermiso("1");
+            Configuracion.Permisos_Change -= Configuracion_Permisos_Change;
             Configuracion.Permisos_Change += Configuracion_Permisos_Change;
         }
 
@@ -227,7 +228,7 @@ namespace CymeTec.ViewModels
         /// This throws if FechaRegistracion is null or not numeric, so it must only be read after a
         /// registration has stored it.
         /// </summary>
-        public string Fecha => new DateTime(Convert.ToInt64(Configuracion.FechaRegistracion)).ToString("dd/MM/yyyy HH:mm");
+        public string Fecha => new DateTime(Convert.ToInt64(Configuracion.FechaRegistracion), DateTimeKind.Utc).ToLocalTime().ToString("dd/MM/yyyy HH:mm");
         public string Codigo => Configuracion.Codigo;
         /// <summary>
         /// The phone number is capped so that prefix plus number totals 10 digits; a prefix of "11"
