@@ -17,10 +17,10 @@ public class DocumentosTests
 
     static int Pedidas(int imagen) => Telefono.Control.Peticiones.Count(p => p.Ruta == "/api/Documentos/ObtenerImagen" && p.Cuerpo.Contains(imagen.ToString()));
 
-    /// <summary>The user taps the first document and its images popup opens.</summary>
-    static async Task<ImagenesViewModel> VerImagenes(DocumentosViewModel vm)
+    /// <summary>The user taps the document and its images popup opens.</summary>
+    static async Task<ImagenesViewModel> VerImagenes(DocumentosViewModel vm, int id)
     {
-        await Telefono.EnUi(() => vm.OpenImageCommand.Execute(vm.Documentos[0]));
+        await Telefono.EnUi(() => vm.OpenImageCommand.Execute(vm.Documentos.Single(d => d.ID == id)));
         await Telefono.EsperarPantalla("popup: ViewImagesPopup");
         return await Telefono.EnUi(() => (ImagenesViewModel)Phone.Popups.OfType<Views.ViewImagesPopup>().Single().BindingContext);
     }
@@ -32,14 +32,17 @@ public class DocumentosTests
         var conductor = Configuracion.Id;
         int doc = Interlocked.Increment(ref ids), img1 = Interlocked.Increment(ref ids), img2 = Interlocked.Increment(ref ids);
         await Telefono.Operar("documento", Documento(conductor, doc, 1, img1, img2));
+        int sinVencimiento = Interlocked.Increment(ref ids);
+        await Telefono.Operar("documento", new { ID = sinVencimiento, CONDUCTOR = conductor, NOMBRE = "Credencial", TIPO = "Tarjeta", ICONO = "badge", IMAGENES = new object[0] });
 
         var pagina = await Telefono.Menu<Pages.DocumentosPage>("Mis documentos");
         var vm = await Telefono.EnUi(() => (DocumentosViewModel)pagina.BindingContext);
-        await Telefono.Esperar(() => vm.Documentos.Count == 1 && !vm.IsBusy, 20, "el documento");
-        Assert.Equal(Convert.ToBase64String(new byte[] { 0xFF, 0xD8, (byte)img1, 1 }), vm.Documentos[0].IMAGENES[0].IMAGEN);
+        await Telefono.Esperar(() => vm.Documentos.Count == 2 && !vm.IsBusy, 20, "los documentos");
+        Assert.Equal(Convert.ToBase64String(new byte[] { 0xFF, 0xD8, (byte)img1, 1 }), vm.Documentos.Single(d => d.ID == doc).IMAGENES[0].IMAGEN);
         Assert.Equal((1, 1), (Pedidas(img1), Pedidas(img2)));
         var guardados = await Services.SQLiteDocumentsStore.Instance.GetDocumentosAsync();
         Assert.Equal(new[] { img1, img2 }, guardados.Single(d => d.ID == doc).IMAGENES.Select(i => i.ID));
+        Assert.Null(guardados.Single(d => d.ID == sinVencimiento).VENCIMIENTO);
 
         // The second image comes in a new version.
         await Telefono.Operar("documento", new
@@ -52,11 +55,11 @@ public class DocumentosTests
             }
         });
         await Telefono.EnUi(() => vm.LoadItemsCommand.Execute(null));
-        await Telefono.Esperar(() => Pedidas(img2) == 2 && !vm.IsBusy && vm.Documentos.Count == 1, 20, "la imagen nueva");
+        await Telefono.Esperar(() => Pedidas(img2) == 2 && !vm.IsBusy && vm.Documentos.Count == 2, 20, "la imagen nueva");
         Assert.Equal(1, Pedidas(img1));
-        Assert.Equal(2, vm.Documentos[0].IMAGENES.Single(i => i.ID == img2).VERSION);
+        Assert.Equal(2, vm.Documentos.Single(d => d.ID == doc).IMAGENES.Single(i => i.ID == img2).VERSION);
 
-        var imagenes = await VerImagenes(vm);
+        var imagenes = await VerImagenes(vm, doc);
         Assert.Equal(("Licencia", 2), (imagenes.Titulo, imagenes.Imagenes.Count));
 
         // The new version is stored, and shown after a restart with the server down.
@@ -70,8 +73,8 @@ public class DocumentosTests
             await Telefono.EsperarPagina<AppShell>();
             pagina = await Telefono.Menu<Pages.DocumentosPage>("Mis documentos");
             vm = await Telefono.EnUi(() => (DocumentosViewModel)pagina.BindingContext);
-            await Telefono.Esperar(() => vm.Documentos.Count == 1 && !vm.IsBusy, 20, "el documento guardado");
-            imagenes = await VerImagenes(vm);
+            await Telefono.Esperar(() => vm.Documentos.Count == 2 && !vm.IsBusy, 20, "los documentos guardados");
+            imagenes = await VerImagenes(vm, doc);
             Assert.Equal(nueva, imagenes.Imagenes.Single(i => i.ID == img2).IMAGEN);
         }
         finally

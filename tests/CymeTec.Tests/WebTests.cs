@@ -38,5 +38,7 @@ public class WebTests
         await Phone.FollowLink("https://example.org/ayuda");
         await Telefono.EsperarPantalla("navegador: https://example.org/ayuda");
         Assert.DoesNotContain(Phone.Screen, l => l.StartsWith("web: https://example.org"));
+        // The portal stays on screen, with no loading indicator.
+        Assert.Equal((false, true), await Telefono.EnUi(() => (((WebBrowserViewModel)Telefono.Pagina.BindingContext).IsLoading, Telefono.Buscar<WebView>(Telefono.Pagina, "browser").IsVisible)));
     }
 }

@@ -261,7 +261,7 @@ namespace CymeTec.Models
             this.FechaConforme = new DateTime(Convert.ToInt32(arrAUV[i1 + 2].Substring(4, 4)), Convert.ToInt32(arrAUV[i1 + 2].Substring(2, 2)), Convert.ToInt32(arrAUV[i1 + 2].Substring(0, 2)), Convert.ToInt32(arrAUV[i1 + 2].Substring(8, 2)), Convert.ToInt32(arrAUV[i1 + 2].Substring(10, 2)), 0);
             // "NN" marks an empty field. For example, Id 123 with "456" gives "123,456", and with
             // "NN" it gives just "123".
-            this.AUVVigentes = IdAUV.ToString() + (arrAUV[i1 + 3].ToString()== "NN" ? "" : "," + arrAUV[i1 + 3].ToString());
+            this.AUVVigentes = IdAUV.ToString() + (arrAUV[i1 + 3].Trim() == "NN" ? "" : "," + arrAUV[i1 + 3].Trim());
 
             this.hdrs = new List<valorHdR>();
             string[] arrayHdRs = arrAUV[i1 + 7].Trim().Split('@');

@@ -11,8 +11,8 @@ public partial class WebBrowserPage : ContentPage
 	{
 		InitializeComponent();
         BindingContext = vm = new WebBrowserViewModel();
-        // This runs alongside the Navigating handler wired in XAML, so every navigation hides the
-        // browser until browser_Navigated shows it again.
+        // This runs after the Navigating handler wired in XAML, so every navigation that goes ahead
+        // hides the browser until browser_Navigated shows it again.
         browser.Navigating += Browser_Navigating;
 
         vm.IsLoading = true;
@@ -27,7 +27,8 @@ public partial class WebBrowserPage : ContentPage
 
     private void Browser_Navigating(object sender, WebNavigatingEventArgs e)
     {        
-        browser.IsVisible = false;
+        if (!e.Cancel)
+            browser.IsVisible = false;
     }
 
     protected override void OnDisappearing()
@@ -60,8 +61,8 @@ public partial class WebBrowserPage : ContentPage
     {
         if (!e.Url.StartsWith(Configuracion.WebURL))
         {
-            vm.IsLoading = true;
-            browser.IsVisible = false;
+            vm.IsLoading = false;
+            browser.IsVisible = true;
             try
             {
                 Browser.OpenAsync(new Uri(e.Url), BrowserLaunchMode.External);

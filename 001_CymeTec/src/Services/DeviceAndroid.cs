@@ -77,9 +77,8 @@ namespace CymeTec.Services
 
         public byte[] RotateImage(byte[] imageData, float rotation)
         {
-            // On failure the caller gets a zero-filled array of the input's length, not the
-            // original bytes.
-            var sourceImage = new byte[imageData.Length];
+            // On failure the caller gets the original bytes back.
+            var sourceImage = imageData;
             try
             {
                 var originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length)!;
@@ -105,7 +104,7 @@ namespace CymeTec.Services
 
         public byte[] RotateImageToMaxWH(byte[] imageData)
         {
-            var sourceImage = new byte[imageData.Length];
+            var sourceImage = imageData;
             try
             {
                 var originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length)!;

@@ -144,10 +144,13 @@ namespace CymeTec.Services
                 using (SqliteConnection db = new SqliteConnection($"Filename={path}"))
                 {
                     db.Open();
+                    // One transaction: a write that fails leaves the stored copy as it was.
+                    using var transaccion = db.BeginTransaction();
 
                     SqliteCommand deleteCommand = new SqliteCommand
                     {
                         Connection = db,
+                        Transaction = transaccion,
                         CommandText = "DELETE FROM DOCUMENTO WHERE id = @id;"
                     };
                     deleteCommand.Parameters.AddWithValue("@id", item.ID);
@@ -156,15 +159,15 @@ namespace CymeTec.Services
                     SqliteCommand insertCommand = new SqliteCommand
                     {
                         Connection = db,
+                        Transaction = transaccion,
                         CommandText = "INSERT INTO DOCUMENTO (id, icono, tipo, vencimiento) VALUES (@id, @icono, @tipo, @vencimiento);"
                     };
                     insertCommand.Parameters.AddWithValue("@id", item.ID);
                     insertCommand.Parameters.AddWithValue("@icono", item.ICONO);
                     insertCommand.Parameters.AddWithValue("@tipo", item.TIPO);
-                    // VENCIMIENTO must have a value, or .Value throws and nothing is written. The
-                    // date is stored as a tick count in text, e.g. 2024-01-01 00:00 becomes
-                    // "638396640000000000". Kind and offset are lost.
-                    insertCommand.Parameters.AddWithValue("@vencimiento", item.VENCIMIENTO.Value.Ticks.ToString());
+                    // The date is stored as a tick count in text, e.g. 2024-01-01 00:00 becomes
+                    // "638396640000000000", or NULL when there is none. Kind and offset are lost.
+                    insertCommand.Parameters.AddWithValue("@vencimiento", (object)item.VENCIMIENTO?.Ticks.ToString() ?? DBNull.Value);
 
                     await insertCommand.ExecuteNonQueryAsync();
 
@@ -175,20 +178,21 @@ namespace CymeTec.Services
                     SqliteCommand deleteCommandi = new SqliteCommand
                     {
                         Connection = db,
+                        Transaction = transaccion,
                         CommandText = "DELETE FROM IMAGEN " +
                                         " WHERE documento = @id;"
                     };
                     deleteCommandi.Parameters.AddWithValue("@id", item.ID);
                     await deleteCommandi.ExecuteNonQueryAsync();
 
-                    // The inserts are not in a transaction; if one image id already exists, the
-                    // loop stops there and the earlier rows stay. Image ids are global across
-                    // documents.
+                    // If one image id already exists the loop stops there and nothing is committed.
+                    // Image ids are global across documents.
                     foreach (ImagenDocumento i in item.IMAGENES)
                     {
                         SqliteCommand insertCommandi = new SqliteCommand
                         {
                             Connection = db,
+                            Transaction = transaccion,
                             CommandText = "INSERT INTO IMAGEN (id, documento, orden, imagen, version) VALUES (@id, @documento, @orden, @imagen, @version);"
                         };
                         insertCommandi.Parameters.AddWithValue("@id", i.ID);
@@ -200,7 +204,7 @@ namespace CymeTec.Services
                         await insertCommandi.ExecuteNonQueryAsync();
                     }
 
-
+                    transaccion.Commit();
                     await db.CloseAsync();
                 }
             }
@@ -245,7 +249,7 @@ namespace CymeTec.Services
                         ID = Convert.ToInt32(dr["id"]),
                         ICONO = dr["icono"].ToString()??string.Empty,                          
                         TIPO = dr["tipo"].ToString()??string.Empty,
-                        VENCIMIENTO = new DateTime(Convert.ToInt64(dr["vencimiento"])), 
+                        VENCIMIENTO = dr["vencimiento"] is DBNull ? null : new DateTime(Convert.ToInt64(dr["vencimiento"])),
                         IMAGENES = GetImagenes(db, Convert.ToInt32(dr["id"]))
                     }).ToList();
 
