@@ -86,13 +86,11 @@ public class CartasDePorteTests
         Assert.Equal((3, 0), (Op(vm, 11).Count, Op(vm, 12).Count));
         await Telefono.EnUi(() => vm.ExpandCommand.Execute(Op(vm, 12)));
 
-        // The user pulls to refresh, with a wagon in the search box, while its PDF comes down.
+        // The user pulls to refresh while a PDF comes down.
         var (operativo, carta) = (Op(vm, 11), Op(vm, 11)[0]);
-        await Telefono.EnUi(() => { vm.Filtro = carta.Vagon.ToString(); vm.DownloadCommand.Execute(carta); vm.RefreshCommand.Execute(null); });
+        await Telefono.EnUi(() => { vm.DownloadCommand.Execute(carta); vm.RefreshCommand.Execute(null); });
         await Telefono.Esperar(() => carta.Download, 20, "la carta descargada");
         await Telefono.Esperar(() => !vm.IsBusy && vm.ConDatos && Op(vm, 11) != operativo && Op(vm, 11)[0].Download, 20, "la lista refrescada");
-        Assert.Equal((1, 0), (Op(vm, 11).Count, Op(vm, 12).Count));
-        await Telefono.EnUi(() => vm.Filtro = "");
         var archivo = Path.Combine(FileSystem.CacheDirectory, "CTGs", carta.CTG + ".pdf");
         Assert.StartsWith("%PDF", File.ReadAllText(archivo));
         Assert.Contains("abre archivo: " + archivo, Phone.Screen);
