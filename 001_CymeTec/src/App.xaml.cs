@@ -100,7 +100,7 @@ public partial class App : Application
                 (Configuracion.CodigoRegistracion == null || Configuracion.Codigo != Configuracion.CodigoRegistracion))
                 Current.MainPage = new ConfirmationPage();
             else if (TienePermiso("11") ||
-                Configuracion.FechaSesion.AddHours(Convert.ToDouble(Configuracion.SesionTimeOut)) > DateTime.Now)
+                Configuracion.FechaSesion.AddHours(Configuracion.SesionTimeOut) > DateTime.Now)
             {
                 // The shell is reused when it is already the main page, so a resume does not
                 // rebuild navigation.

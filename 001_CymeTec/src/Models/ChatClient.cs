@@ -265,43 +265,43 @@ namespace CymeTec.Models
                 }
                 if (string.IsNullOrEmpty(Configuracion.CodigoRegistracion))
                     Configuracion.CodigoRegistracion = codigo;
-                if (parametros.TryGetValue("Permisos", out var var_Permisos))
+                if (parametros.TryGetValue("Permisos", out var permisos))
                 {
-                    Configuracion.Permisos = var_Permisos.ToString();
+                    Configuracion.Permisos = permisos.ToString();
                     var device = App.Current?.Handler?.MauiContext?.Services.GetService<IDevice>();
                     device?.LockScreenshot(Configuracion.Permisos);
                 }
-                if (parametros.TryGetValue("Id", out var var_UserId))
-                    Configuracion.Id = Convert.ToInt32(var_UserId);
-                if (parametros.TryGetValue("Sigla", out var var_Sigla))
+                if (parametros.TryGetValue("Id", out var idUsuario))
+                    Configuracion.Id = Convert.ToInt32(idUsuario);
+                if (parametros.TryGetValue("Sigla", out var sigla))
                 {
-                    Configuracion.Sigla = (string.IsNullOrEmpty(var_Sigla) || var_Sigla == "null") ? string.Empty : var_Sigla;
+                    Configuracion.Sigla = (string.IsNullOrEmpty(sigla) || sigla == "null") ? string.Empty : sigla;
                 }
-                if (parametros.TryGetValue("TextoClave", out var var_TextoClave))
-                    Configuracion.TextoPassword = var_TextoClave;
-                if (parametros.TryGetValue("Clave", out var var_Clave))
-                    if(string.IsNullOrEmpty(var_Clave) == false)
-                        Configuracion.Password = var_Clave;
-                if (parametros.TryGetValue("TokenWeb", out var var_TokenWeb))
-                    Configuracion.TokenWeb = var_TokenWeb;
-                if (parametros.TryGetValue("LimiteTexto", out var var_LimiteTexto))
-                    Configuracion.LimiteTexto = Convert.ToInt32(var_LimiteTexto);
-                if (parametros.TryGetValue("CalidadPosicion", out var var_CalidadPosicion))
-                    Configuracion.CalidadPosicion = Convert.ToInt32(var_CalidadPosicion);
-                if (parametros.TryGetValue("SesionTimeOut", out var var_SesionTimeOut))
-                    Configuracion.SesionTimeOut = Convert.ToInt32(var_SesionTimeOut);
-                if (parametros.TryGetValue("PositionTimeOut", out var var_PositionTimeOut))
-                    Configuracion.PositionTimeOut = Convert.ToInt32(var_PositionTimeOut);
-                if (parametros.TryGetValue("DistanciaPoste", out var var_DistanciaPoste))
-                    Configuracion.DistanciaPoste = Convert.ToSingle(var_DistanciaPoste);
-                if (parametros.TryGetValue("DistanciaMedida", out var var_DistanciaMedida))
-                    Configuracion.DistanciaMedida = Convert.ToSingle(var_DistanciaMedida);
-                if (parametros.TryGetValue("VencimientoCTG", out var var_VencimientoCTG))
-                    Configuracion.VencimientoCTG = Convert.ToInt32(var_VencimientoCTG);
-                if (parametros.TryGetValue("CantidadMensajes", out var var_CantidadMensajes))
-                    Configuracion.CantidadMensajes = Convert.ToInt32(var_CantidadMensajes);
-                if (parametros.TryGetValue("TiempoReenvio", out var var_TiempoReenvio))
-                    Configuracion.TiempoReenvio = Convert.ToInt32(var_TiempoReenvio);                
+                if (parametros.TryGetValue("TextoClave", out var textoClave))
+                    Configuracion.TextoPassword = textoClave;
+                if (parametros.TryGetValue("Clave", out var clave))
+                    if(string.IsNullOrEmpty(clave) == false)
+                        Configuracion.Password = clave;
+                if (parametros.TryGetValue("TokenWeb", out var tokenWeb))
+                    Configuracion.TokenWeb = tokenWeb;
+                if (parametros.TryGetValue("LimiteTexto", out var limiteTexto))
+                    Configuracion.LimiteTexto = Convert.ToInt32(limiteTexto);
+                if (parametros.TryGetValue("CalidadPosicion", out var calidadPosicion))
+                    Configuracion.CalidadPosicion = Convert.ToInt32(calidadPosicion);
+                if (parametros.TryGetValue("SesionTimeOut", out var sesionTimeOut))
+                    Configuracion.SesionTimeOut = Convert.ToInt32(sesionTimeOut);
+                if (parametros.TryGetValue("PositionTimeOut", out var positionTimeOut))
+                    Configuracion.PositionTimeOut = Convert.ToInt32(positionTimeOut);
+                if (parametros.TryGetValue("DistanciaPoste", out var distanciaPoste))
+                    Configuracion.DistanciaPoste = Convert.ToSingle(distanciaPoste);
+                if (parametros.TryGetValue("DistanciaMedida", out var distanciaMedida))
+                    Configuracion.DistanciaMedida = Convert.ToSingle(distanciaMedida);
+                if (parametros.TryGetValue("VencimientoCTG", out var vencimientoCTG))
+                    Configuracion.VencimientoCTG = Convert.ToInt32(vencimientoCTG);
+                if (parametros.TryGetValue("CantidadMensajes", out var cantidadMensajes))
+                    Configuracion.CantidadMensajes = Convert.ToInt32(cantidadMensajes);
+                if (parametros.TryGetValue("TiempoReenvio", out var tiempoReenvio))
+                    Configuracion.TiempoReenvio = Convert.ToInt32(tiempoReenvio);                
             }
         }
 

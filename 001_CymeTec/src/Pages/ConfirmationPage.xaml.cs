@@ -36,7 +36,7 @@ public partial class ConfirmationPage : ContentPage
         lblAgain.IsVisible = false;
 
         // Iniciar el servicio para recibir SMS de confirmación
-        Application.Current.Handler?.MauiContext.Services.GetService<IHashService>()?.StartSMSRetriverReceiver();
+        Application.Current.Handler?.MauiContext.Services.GetService<IHashService>()?.StartSMSRetrieverReceiver();
 
         // Suscribirse al evento de cambio en la configuración del código de registración
         Configuracion.CR_Change += Configuracion_CR_Change;
@@ -101,7 +101,7 @@ public partial class ConfirmationPage : ContentPage
         if (iHashService != null)
         {
             // Iniciar el receptor de SMS para la verificación.
-            iHashService.StartSMSRetriverReceiver();
+            iHashService.StartSMSRetrieverReceiver();
 
             // Desuscribirse del evento HandlerChanged para evitar más notificaciones innecesarias.
             Application.Current.HandlerChanged -= Current_HandlerChanged;

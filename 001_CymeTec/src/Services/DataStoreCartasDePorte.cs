@@ -58,11 +58,11 @@ namespace CymeTec.Services
                 await SQLiteCTGStore.Instance.DeleteAsync(resumen); 
                 // The number is joined into the JSON as it is, with no escaping, so it must not
                 // contain quotes.
-                string userStrings = "{\"numero\":\"" + resumen + "\"}";
-                List<DtoOperativo> pOS = null;
+                string parametros = "{\"numero\":\"" + resumen + "\"}";
+                List<DtoOperativo> recibidos = null;
                 try
                 {
-                    pOS = await ApiHelper.Instance.ExecuteQueryType<List<DtoOperativo>>("CTG/ObtenerDatos", "POST", userStrings, Configuracion.TokenWeb, false);
+                    recibidos = await ApiHelper.Instance.ExecuteQueryType<List<DtoOperativo>>("CTG/ObtenerDatos", "POST", parametros, Configuracion.TokenWeb, false);
                 }
                 catch (Exception)
                 {
@@ -72,19 +72,19 @@ namespace CymeTec.Services
                 {
                     // A null result, whether from an exception or an empty response, marks the
                     // refresh as failed.
-                    errorLocal = pOS == null ? "Error" : "";
+                    errorLocal = recibidos == null ? "Error" : "";
                 }
                 catch (Exception) { }
                 if (string.IsNullOrEmpty(errorLocal))
                 {
-                    foreach (DtoOperativo ICR in pOS)
+                    foreach (DtoOperativo recibido in recibidos)
                     {
                         // Each returned item is tagged with the search key so Find and Remove can
                         // match it later.
-                        ICR.PARAMETRO = resumen;
-                        ICR.FECHA = DateTime.Now;
-                        operativos.Add(ICR);
-                        await SQLiteCTGStore.Instance.SaveOperativoAsync(ICR);
+                        recibido.PARAMETRO = resumen;
+                        recibido.FECHA = DateTime.Now;
+                        operativos.Add(recibido);
+                        await SQLiteCTGStore.Instance.SaveOperativoAsync(recibido);
                     }
                 }
             }

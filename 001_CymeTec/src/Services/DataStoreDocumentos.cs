@@ -53,17 +53,16 @@ namespace CymeTec.Services
 
             string errorLocal = string.Empty;
 
-            string userStrings = "{\"Conductor\":\"" + Configuracion.Id.ToString() + "\"}";
-            List<Documento> pOS = null;
+            string parametros = "{\"Conductor\":\"" + Configuracion.Id.ToString() + "\"}";
+            List<Documento> recibidos = null;
             try
             {
-                var t = ApiHelper.Instance.ExecuteQueryType<List<Documento>>("Documentos/ObtenerDocumentos", "POST", userStrings, Configuracion.TokenWeb, false);
-                pOS = await t;
+                recibidos = await ApiHelper.Instance.ExecuteQueryType<List<Documento>>("Documentos/ObtenerDocumentos", "POST", parametros, Configuracion.TokenWeb, false);
             }
             catch (Exception) { }
             try
             {
-                errorLocal = pOS == null ? "Error" : "";
+                errorLocal = recibidos == null ? "Error" : "";
             }
             catch (Exception) { }
             // On failure the current list is left untouched. On success it is cleared even if the
@@ -72,28 +71,28 @@ namespace CymeTec.Services
             {
                 documentos.Clear();
                 
-                if (pOS != null && pOS.Count > 0)
+                if (recibidos != null && recibidos.Count > 0)
                 {
-                    foreach(var doc in pOS)
+                    foreach(var doc in recibidos)
                     {
-                        foreach (var id in doc.IMAGENES)
+                        foreach (var imagen in doc.IMAGENES)
                         {
-                            var x = old.Find(x => x.ID == doc.ID);
+                            var anterior = old.Find(x => x.ID == doc.ID);
 
-                            ImagenDocumento? im = null;
-                            if(x != null) im =x.IMAGENES.Find(i => i.ID == id.ID);
+                            ImagenDocumento? guardada = null;
+                            if(anterior != null) guardada =anterior.IMAGENES.Find(i => i.ID == imagen.ID);
                             // An image is downloaded again only when it is new, was never filled
                             // in, or has a different version; otherwise the stored data is copied
                             // across.
-                            if(im == null || (im != null && (string.IsNullOrEmpty(im.IMAGEN) || id.VERSION != im.VERSION))) 
-                                id.IMAGEN = await ApiHelper.Instance.GetFileDoc("Documentos/ObtenerImagen", "POST", "{\"Imagen\": " + id.ID.ToString() + "}", Configuracion.TokenWeb);
+                            if(guardada == null || (guardada != null && (string.IsNullOrEmpty(guardada.IMAGEN) || imagen.VERSION != guardada.VERSION))) 
+                                imagen.IMAGEN = await ApiHelper.Instance.GetFileDoc("Documentos/ObtenerImagen", "POST", "{\"Imagen\": " + imagen.ID.ToString() + "}", Configuracion.TokenWeb);
                             else
-                                id.IMAGEN = im?.IMAGEN;
+                                imagen.IMAGEN = guardada?.IMAGEN;
                         }
 
                         await SQLiteDocumentsStore.Instance.AddDocumentAsync(doc);
                     }
-                    documentos = pOS;
+                    documentos = recibidos;
                 }
             }
             DocumentosChanged?.Invoke(this, new EventArgs());

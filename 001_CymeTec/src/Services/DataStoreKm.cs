@@ -79,8 +79,8 @@ namespace CymeTec.Services
 
             ListKms Divisiones = new ListKms();
 
-            var kj = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
-            if (kj != PermissionStatus.Granted)
+            var permiso = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
+            if (permiso != PermissionStatus.Granted)
             {
                 Divisiones.Error = "No tiene permisos para utilizar el GPS.";
                 Divisiones.kms = null;
@@ -94,10 +94,10 @@ namespace CymeTec.Services
                     // 0.034° is roughly 3.8 km in latitude, so posts are looked up in a box of
                     // about ±3.8 km around the fix.
                     double Offset = 0.034;
-                    double MinAltura = (double)actual.Latitude - Offset;
-                    double MinAnchura = (double)actual.Longitude - Offset;
-                    double MaxAltura = (double)actual.Latitude + Offset;
-                    double MaxAnchura = (double)actual.Longitude + Offset;
+                    double MinAltura = actual.Latitude - Offset;
+                    double MinAnchura = actual.Longitude - Offset;
+                    double MaxAltura = actual.Latitude + Offset;
+                    double MaxAnchura = actual.Longitude + Offset;
                     double vel = 0;
                     if (actual.Speed != null)
                     {
@@ -139,10 +139,10 @@ namespace CymeTec.Services
                         }
                         else
                         {
-                            km? kmatmp = SQLiteKmsStore.Instance != null ? await SQLiteKmsStore.Instance.GetKmAsync(min.ID - 1): null;
-                            km? dr = SQLiteKmsStore.Instance != null ? await SQLiteKmsStore.Instance.GetKmAsync(min.ID + 1) : null;
-                            Location x1 = DistantaProyeccionPunto(actual, min, kmatmp);
-                            Location x2 = DistantaProyeccionPunto(actual, min, dr);
+                            km? anterior = SQLiteKmsStore.Instance != null ? await SQLiteKmsStore.Instance.GetKmAsync(min.ID - 1): null;
+                            km? siguiente = SQLiteKmsStore.Instance != null ? await SQLiteKmsStore.Instance.GetKmAsync(min.ID + 1) : null;
+                            Location x1 = DistanciaProyeccionPunto(actual, min, anterior);
+                            Location x2 = DistanciaProyeccionPunto(actual, min, siguiente);
 
                             // Here Latitude holds the interpolated km and Longitude holds the
                             // distance from the track, with -1 meaning no projection. The closer
@@ -202,22 +202,15 @@ namespace CymeTec.Services
             }
             else
             {
-                var eventHandler = DivisionesChanged;
-                if (eventHandler == null)
+                DivisionesChanged?.Invoke(this, new DivisionesEventArgs()
                 {
-                }
-                else
-                {
-                    eventHandler(this, new DivisionesEventArgs()
+                    Divisiones = new ListKms()
                     {
-                        Divisiones = new ListKms()
-                        {
-                            Error = Divisiones.Error,
-                            kms = 
-                                string.IsNullOrEmpty(Divisiones.Error) && ultimasDiv != null && ultimasDiv.kms != null && ultimasDiv.kms[0].FECHA.AddMinutes(2) < DateTime.Now ? ultimasDiv.kms : new List<km>(),
-                        }
-                    });
-                }
+                        Error = Divisiones.Error,
+                        kms = 
+                            string.IsNullOrEmpty(Divisiones.Error) && ultimasDiv != null && ultimasDiv.kms != null && ultimasDiv.kms[0].FECHA.AddMinutes(2) < DateTime.Now ? ultimasDiv.kms : new List<km>(),
+                    }
+                });
             }
         }
 
@@ -254,7 +247,7 @@ namespace CymeTec.Services
             return new Location() { Longitude = longitud, Latitude = la1 + (longitud - lo1) * m };
 
         }
-        private Location DistantaProyeccionPunto(Location actual, km posible, km? otro)
+        private Location DistanciaProyeccionPunto(Location actual, km posible, km? otro)
         {
             Location p = new Location() {  Latitude = -1, Longitude = double.MaxValue };
             if (otro != null)
@@ -312,19 +305,18 @@ namespace CymeTec.Services
         }
 
         public async Task<bool> GetTraza() {
-            bool assert = false;
-            int kt = 0;
-            bool tr = await SQLiteKmsStore.Instance.TrazaCargadaAsync();
+            bool exito = false;
+            int version = 0;
+            bool cargada = await SQLiteKmsStore.Instance.TrazaCargadaAsync();
             try
             {
                 // Asks for version 0, meaning a full download, whenever no survey is stored.
-                kt = tr ? Convert.ToInt32(Configuracion.VersionTrazaKm) : 0;
+                version = cargada ? Configuracion.VersionTrazaKm : 0;
             }
             catch (Exception) { }
             try
             {
-                var t = ApiHelper.Instance.ExecuteQueryType<QueryReturn<km>>("kms/ObtenerTraza", "POST", "{\"Ver\":" + kt.ToString() + "}", Configuracion.TokenWeb, true);
-                var qr = await t;
+                var qr = await ApiHelper.Instance.ExecuteQueryType<QueryReturn<km>>("kms/ObtenerTraza", "POST", "{\"Ver\":" + version.ToString() + "}", Configuracion.TokenWeb, true);
                 // An empty result means the survey is already current: nothing is replaced and the
                 // call still counts as a success.
                 if (qr.Results.Count > 0)
@@ -339,13 +331,13 @@ namespace CymeTec.Services
                     ultimo = null;
                     await App.MostrarVentana("Traza actualizada con éxito", Configuracion.Sonido);
                 }
-                assert = true;
+                exito = true;
             }
             catch (Exception) { 
-                assert = false; 
+                exito = false; 
             }
-            TrazaDescargada?.Invoke(this, assert);
-            return assert;
+            TrazaDescargada?.Invoke(this, exito);
+            return exito;
         }
         public async Task<bool> TrazaCargada()
         {

@@ -531,7 +531,7 @@ namespace CymeTec.Services
             ChatClient.EliminarAUV += ChatClient_EliminarAUV;
 
             // Each enqueue tries to start sending.
-            mensajesAEnviar.Enqueued += MensajesAEnviar_CollectionChanged;
+            mensajesAEnviar.Enqueued += MensajesAEnviar_Enqueued;
         }
 
         private void ChatClient_EliminarAUV(object sender, string auvs, int id = 0)
@@ -552,7 +552,7 @@ namespace CymeTec.Services
             }
         }
 
-        private void MensajesAEnviar_CollectionChanged(object? sender, EventArgs e)
+        private void MensajesAEnviar_Enqueued(object? sender, EventArgs e)
         {
             if (!enviandoMsj || expiradoMsj)
             {

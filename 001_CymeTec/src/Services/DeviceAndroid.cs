@@ -29,13 +29,12 @@ namespace CymeTec.Services
             {
                 if (bloquear)
                 {
-                    // 8192 is WindowManager FLAG_SECURE, which blocks screenshots and screen
-                    // recording of this window.
-                    MainActivity.Instance.Window.SetFlags((Android.Views.WindowManagerFlags)8192, (Android.Views.WindowManagerFlags)8192);
+                    // FLAG_SECURE blocks screenshots and screen recording of this window.
+                    MainActivity.Instance.Window.SetFlags(Android.Views.WindowManagerFlags.Secure, Android.Views.WindowManagerFlags.Secure);
                 }
                 else
                 {
-                    MainActivity.Instance.Window.ClearFlags((Android.Views.WindowManagerFlags)8192);
+                    MainActivity.Instance.Window.ClearFlags(Android.Views.WindowManagerFlags.Secure);
                 }
             }
             catch (Exception)
@@ -87,12 +86,12 @@ namespace CymeTec.Services
                 // The rotation is in degrees. CreateBitmap enlarges the canvas so the rotated
                 // image fits.
                 matrix.PostRotate(rotation);
-                var neuevaImagen = Bitmap.CreateBitmap(originalImage, 0, 0, originalImage.Width, originalImage.Height, matrix, true);
+                var nuevaImagen = Bitmap.CreateBitmap(originalImage, 0, 0, originalImage.Width, originalImage.Height, matrix, true);
 
 
                 using MemoryStream ms = new MemoryStream();
 
-                neuevaImagen.Compress(Bitmap.CompressFormat.Jpeg, 100, ms);
+                nuevaImagen.Compress(Bitmap.CompressFormat.Jpeg, 100, ms);
 
                 return ms.ToArray();
             }
@@ -115,12 +114,12 @@ namespace CymeTec.Services
                 if (originalImage.Width > originalImage.Height)
                     matrix.PostRotate(90);
                     
-                var neuevaImagen = Bitmap.CreateBitmap(originalImage, 0, 0, originalImage.Width, originalImage.Height, matrix, true);
+                var nuevaImagen = Bitmap.CreateBitmap(originalImage, 0, 0, originalImage.Width, originalImage.Height, matrix, true);
 
 
                 using MemoryStream ms = new MemoryStream();
 
-                neuevaImagen.Compress(Bitmap.CompressFormat.Jpeg, 100, ms);
+                nuevaImagen.Compress(Bitmap.CompressFormat.Jpeg, 100, ms);
 
                 return ms.ToArray();
             }

@@ -18,7 +18,7 @@ namespace CymeTec.Services
 
         static Android.Content.Context context = Android.App.Application.Context;
 
-        public void StartSMSRetriverReceiver()
+        public void StartSMSRetrieverReceiver()
         {
             SmsRetriever.GetClient(Android.App.Application.Context).StartSmsRetriever();
         }
@@ -66,7 +66,7 @@ namespace CymeTec.Services
                 {
                     // Signing info is read only on API 29 and above. On older versions, or on
                     // failure, the signature part stays "-1" and the hash will not match.
-                    if ((int)Android.OS.Build.VERSION.SdkInt > 28)
+                    if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Q)
                     {
                         signatures = pm!.GetPackageInfo(context!.PackageName, Android.Content.PM.PackageInfoFlags.SigningCertificates)!.SigningInfo!.GetApkContentsSigners();
                     }
@@ -112,8 +112,7 @@ namespace CymeTec.Services
 
             string pattern = @"\d+";
             var match = System.Text.RegularExpressions.Regex.Match(text, pattern);
-            var number = match.Value;
-            return number;
+            return match.Value;
         }
     }
 }

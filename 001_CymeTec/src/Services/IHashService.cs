@@ -6,6 +6,6 @@ namespace CymeTec.Services
         /// Returns a hash key string used together with the SMS retriever receiver.
         /// </summary>
         string GenerateHashkey();
-        void StartSMSRetriverReceiver();
+        void StartSMSRetrieverReceiver();
     }
 }

@@ -87,9 +87,9 @@ namespace CymeTec.Services
                 try
                 {
                     string tableCommand = "DROP TABLE OPERATIVO";
-                    SqliteCommand createTable = new(tableCommand, db);
+                    SqliteCommand deleteTable = new(tableCommand, db);
 
-                    await createTable.ExecuteNonQueryAsync();
+                    await deleteTable.ExecuteNonQueryAsync();
                 }
                 catch (Exception ex)
                 {
@@ -230,7 +230,7 @@ namespace CymeTec.Services
                                FECHA = new DateTime(Convert.ToInt64(dr["fecha"])),
                                DESTINO = dr["destino"].ToString(),
                                VAGON = Convert.ToInt32(dr["vagon"]),
-                               CTG = Convert.ToInt64(dr[prefijo]),
+                               CTG = Convert.ToInt64(dr["ctg"]),
                                TBRUTAS = Convert.ToInt32(dr["tbrutas"]),
                                TIENEPDF = Convert.ToInt32(dr["tienepdf"]) == 1,
                                PARAMETRO = dr["parametro"].ToString()

@@ -175,33 +175,33 @@ namespace CymeTec.Services
 
                     // Clears images left under this id before the new set is inserted, so the
                     // stored set matches item.IMAGENES.
-                    SqliteCommand deleteCommandi = new SqliteCommand
+                    SqliteCommand deleteImagenesCommand = new SqliteCommand
                     {
                         Connection = db,
                         Transaction = transaccion,
                         CommandText = "DELETE FROM IMAGEN " +
                                         " WHERE documento = @id;"
                     };
-                    deleteCommandi.Parameters.AddWithValue("@id", item.ID);
-                    await deleteCommandi.ExecuteNonQueryAsync();
+                    deleteImagenesCommand.Parameters.AddWithValue("@id", item.ID);
+                    await deleteImagenesCommand.ExecuteNonQueryAsync();
 
                     // If one image id already exists the loop stops there and nothing is committed.
                     // Image ids are global across documents.
-                    foreach (ImagenDocumento i in item.IMAGENES)
+                    foreach (ImagenDocumento imagen in item.IMAGENES)
                     {
-                        SqliteCommand insertCommandi = new SqliteCommand
+                        SqliteCommand insertImagenCommand = new SqliteCommand
                         {
                             Connection = db,
                             Transaction = transaccion,
                             CommandText = "INSERT INTO IMAGEN (id, documento, orden, imagen, version) VALUES (@id, @documento, @orden, @imagen, @version);"
                         };
-                        insertCommandi.Parameters.AddWithValue("@id", i.ID);
-                        insertCommandi.Parameters.AddWithValue("@documento", item.ID);
-                        insertCommandi.Parameters.AddWithValue("@orden", i.ORDEN);
-                        insertCommandi.Parameters.AddWithValue("@imagen", i.IMAGEN);
-                        insertCommandi.Parameters.AddWithValue("@version", i.VERSION);
+                        insertImagenCommand.Parameters.AddWithValue("@id", imagen.ID);
+                        insertImagenCommand.Parameters.AddWithValue("@documento", item.ID);
+                        insertImagenCommand.Parameters.AddWithValue("@orden", imagen.ORDEN);
+                        insertImagenCommand.Parameters.AddWithValue("@imagen", imagen.IMAGEN);
+                        insertImagenCommand.Parameters.AddWithValue("@version", imagen.VERSION);
 
-                        await insertCommandi.ExecuteNonQueryAsync();
+                        await insertImagenCommand.ExecuteNonQueryAsync();
                     }
 
                     transaccion.Commit();
@@ -323,15 +323,15 @@ namespace CymeTec.Services
 
                     await deleteCommand.ExecuteNonQueryAsync();
 
-                    SqliteCommand deleteCommandi = new SqliteCommand
+                    SqliteCommand deleteImagenesCommand = new SqliteCommand
                     {
                         Connection = db,
                         CommandText = "DELETE FROM IMAGEN " +
                                         "WHERE documento = @id;"
                     };
-                    deleteCommandi.Parameters.AddWithValue("@id", item.ID);
+                    deleteImagenesCommand.Parameters.AddWithValue("@id", item.ID);
 
-                    await deleteCommandi.ExecuteNonQueryAsync();
+                    await deleteImagenesCommand.ExecuteNonQueryAsync();
 
                 }
                 await db.CloseAsync();

@@ -166,7 +166,7 @@ namespace CymeTec.Services
                 {
                     db.Open();
 
-                    SqliteCommand insertCommand = new SqliteCommand
+                    SqliteCommand updateCommand = new SqliteCommand
                     {
                         Connection = db,
                         CommandText = "UPDATE KMS SET latitud = @latitud, " +
@@ -174,13 +174,13 @@ namespace CymeTec.Services
                         "div =  @div, " +
                         "km = @km WHERE id = @id;"
                     };
-                    insertCommand.Parameters.AddWithValue("@id", item.ID);
-                    insertCommand.Parameters.AddWithValue("@latitud", item.LATITUD);
-                    insertCommand.Parameters.AddWithValue("@longitud", item.LONGITUD);
-                    insertCommand.Parameters.AddWithValue("@div", item.DIV);
-                    insertCommand.Parameters.AddWithValue("@km", item.KM);
+                    updateCommand.Parameters.AddWithValue("@id", item.ID);
+                    updateCommand.Parameters.AddWithValue("@latitud", item.LATITUD);
+                    updateCommand.Parameters.AddWithValue("@longitud", item.LONGITUD);
+                    updateCommand.Parameters.AddWithValue("@div", item.DIV);
+                    updateCommand.Parameters.AddWithValue("@km", item.KM);
 
-                    await insertCommand.ExecuteNonQueryAsync();
+                    await updateCommand.ExecuteNonQueryAsync();
 
                     await db.CloseAsync();
                 }

@@ -43,7 +43,7 @@ namespace CymeTec.Services
         /// database, and methods that check path return early.
         /// </summary>
         private readonly string path = Configuracion.DBPath != null 
-                                ? string.Format(Configuracion.DBPath, "mensajes.")
+                                ? string.Format(Configuracion.DBPath, prefijo)
                                 : null;
 
         public SQLiteMensajeStore()
@@ -64,7 +64,7 @@ namespace CymeTec.Services
             
                 // Removes every other "mensajes.*.db" file in the app data folder, so only the file
                 // for the current DBPath survives.
-                foreach (string file in Directory.GetFiles(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, "mensajes.*.db"))
+                foreach (string file in Directory.GetFiles(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, prefijo + "*.db"))
                 {
                     if (file != path)
                     {
@@ -231,57 +231,57 @@ namespace CymeTec.Services
 
                     if (esta)
                     {
-                        using (var selectCommand = new SqliteCommand())
+                        using (var updateCommand = new SqliteCommand())
                         {
-                            selectCommand.Connection = db;
+                            updateCommand.Connection = db;
 
                             // Use parameterized query to prevent SQL injection attacks
                             if (item.isEncrypted)
                             {
                                 // AND binds tighter than OR, so this WHERE matches the same rows
                                 // as the parenthesized SELECT above.
-                                selectCommand.CommandText = "UPDATE MENSAJE SET id = @id, id_server = @id_server, id_tipo = @id_tipo, estado = @estado, fecha_envio = @fecha_envio, fecha_lectura = @fecha_lectura WHERE direccion = @direccion AND (direccion = 'E' AND id = @id OR direccion = 'S' AND id_server = @id_server);";
+                                updateCommand.CommandText = "UPDATE MENSAJE SET id = @id, id_server = @id_server, id_tipo = @id_tipo, estado = @estado, fecha_envio = @fecha_envio, fecha_lectura = @fecha_lectura WHERE direccion = @direccion AND (direccion = 'E' AND id = @id OR direccion = 'S' AND id_server = @id_server);";
                             }
                             else
                             {
-                                selectCommand.CommandText = "UPDATE MENSAJE SET id = @id, id_server = @id_server, id_tipo = @id_tipo, cuerpo = @cuerpo, estado = @estado, fecha_envio = @fecha_envio, fecha_lectura = @fecha_lectura WHERE direccion = @direccion AND (direccion = 'E' AND id = @id OR direccion = 'S' AND id_server = @id_server);";
-                                selectCommand.Parameters.AddWithValue("@cuerpo", item.CUERPO);
+                                updateCommand.CommandText = "UPDATE MENSAJE SET id = @id, id_server = @id_server, id_tipo = @id_tipo, cuerpo = @cuerpo, estado = @estado, fecha_envio = @fecha_envio, fecha_lectura = @fecha_lectura WHERE direccion = @direccion AND (direccion = 'E' AND id = @id OR direccion = 'S' AND id_server = @id_server);";
+                                updateCommand.Parameters.AddWithValue("@cuerpo", item.CUERPO);
                             }
 
-                            selectCommand.Parameters.AddWithValue("@id", item.ID_MENSAJE_MOBILE);
-                            selectCommand.Parameters.AddWithValue("@id_server", item.ID_MENSAJE);
-                            selectCommand.Parameters.AddWithValue("@id_tipo", item.ID_TIPO_MENSAJE);
-                            selectCommand.Parameters.AddWithValue("@direccion", item.DIRECCION);
+                            updateCommand.Parameters.AddWithValue("@id", item.ID_MENSAJE_MOBILE);
+                            updateCommand.Parameters.AddWithValue("@id_server", item.ID_MENSAJE);
+                            updateCommand.Parameters.AddWithValue("@id_tipo", item.ID_TIPO_MENSAJE);
+                            updateCommand.Parameters.AddWithValue("@direccion", item.DIRECCION);
 
-                            selectCommand.Parameters.AddWithValue("@estado", item.ESTADO);
+                            updateCommand.Parameters.AddWithValue("@estado", item.ESTADO);
                             // Dates are stored as DateTime ticks, e.g. 1 Jan 2000 00:00 becomes
                             // 630822816000000000, and are read back with new DateTime(ticks).
-                            selectCommand.Parameters.AddWithValue("@fecha_envio", item.FECHA_ENVIO.Ticks.ToString());
-                            selectCommand.Parameters.AddWithValue("@fecha_lectura", item.FECHA_LECTURA.Ticks.ToString());
+                            updateCommand.Parameters.AddWithValue("@fecha_envio", item.FECHA_ENVIO.Ticks.ToString());
+                            updateCommand.Parameters.AddWithValue("@fecha_lectura", item.FECHA_LECTURA.Ticks.ToString());
 
-                            await selectCommand.ExecuteNonQueryAsync();
+                            await updateCommand.ExecuteNonQueryAsync();
                         }
                     }
                     else
                     {
-                        using (var selectCommand = new SqliteCommand())
+                        using (var insertCommand = new SqliteCommand())
                         {
-                            selectCommand.Connection = db;
+                            insertCommand.Connection = db;
 
                             // Use parameterized query to prevent SQL injection attacks
-                            selectCommand.CommandText = "INSERT INTO MENSAJE (id, id_server, id_tipo, cuerpo, estado, direccion, fecha_alta, fecha_envio, fecha_lectura) VALUES (@id, @id_server, @id_tipo, @cuerpo, @estado, @direccion, @fecha_alta, @fecha_envio, @fecha_lectura);";
-                            selectCommand.Parameters.AddWithValue("@id", item.ID_MENSAJE_MOBILE);
-                            selectCommand.Parameters.AddWithValue("@id_server", item.ID_MENSAJE);
-                            selectCommand.Parameters.AddWithValue("@id_tipo", item.ID_TIPO_MENSAJE);
+                            insertCommand.CommandText = "INSERT INTO MENSAJE (id, id_server, id_tipo, cuerpo, estado, direccion, fecha_alta, fecha_envio, fecha_lectura) VALUES (@id, @id_server, @id_tipo, @cuerpo, @estado, @direccion, @fecha_alta, @fecha_envio, @fecha_lectura);";
+                            insertCommand.Parameters.AddWithValue("@id", item.ID_MENSAJE_MOBILE);
+                            insertCommand.Parameters.AddWithValue("@id_server", item.ID_MENSAJE);
+                            insertCommand.Parameters.AddWithValue("@id_tipo", item.ID_TIPO_MENSAJE);
 
-                            selectCommand.Parameters.AddWithValue("@cuerpo", item.CUERPO);
-                            selectCommand.Parameters.AddWithValue("@estado", item.ESTADO);
-                            selectCommand.Parameters.AddWithValue("@direccion", item.DIRECCION);
-                            selectCommand.Parameters.AddWithValue("@fecha_alta", item.FECHA_ALTA.Ticks.ToString());
-                            selectCommand.Parameters.AddWithValue("@fecha_envio", item.FECHA_ENVIO.Ticks.ToString());
-                            selectCommand.Parameters.AddWithValue("@fecha_lectura", item.FECHA_LECTURA.Ticks.ToString());
+                            insertCommand.Parameters.AddWithValue("@cuerpo", item.CUERPO);
+                            insertCommand.Parameters.AddWithValue("@estado", item.ESTADO);
+                            insertCommand.Parameters.AddWithValue("@direccion", item.DIRECCION);
+                            insertCommand.Parameters.AddWithValue("@fecha_alta", item.FECHA_ALTA.Ticks.ToString());
+                            insertCommand.Parameters.AddWithValue("@fecha_envio", item.FECHA_ENVIO.Ticks.ToString());
+                            insertCommand.Parameters.AddWithValue("@fecha_lectura", item.FECHA_LECTURA.Ticks.ToString());
 
-                            await selectCommand.ExecuteNonQueryAsync();
+                            await insertCommand.ExecuteNonQueryAsync();
                         }
 
                     }
@@ -497,13 +497,13 @@ namespace CymeTec.Services
 
 
 
-                    var updateCommand = new SqliteCommand()
+                    var deleteCommand = new SqliteCommand()
                     {
                         Connection = db,
                         CommandText = "DELETE FROM AUV WHERE id = @id;"
                     };
-                    updateCommand.Parameters.AddWithValue("@id", id);
-                    await updateCommand.ExecuteNonQueryAsync();
+                    deleteCommand.Parameters.AddWithValue("@id", id);
+                    await deleteCommand.ExecuteNonQueryAsync();
 
                     await db.CloseAsync();
                 }

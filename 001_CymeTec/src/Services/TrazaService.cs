@@ -36,7 +36,7 @@ namespace CymeTec.Services
                 Configuracion.VersionTrazaKm = 0;
                 // The handler is attached here and removed once the download finishes, so each
                 // download raises exactly one completion notification and stop.
-                dskm.TrazaDescargada += DsKm_TrazaComplete;
+                dskm.TrazaDescargada += DsKm_TrazaDescargada;
                 _ = Task.Run(async () => await dskm.GetTraza());
             }
             else if (intent.Action == "FINALIZAR") {
@@ -53,12 +53,12 @@ namespace CymeTec.Services
             return StartCommandResult.NotSticky;
         }
 
-        private void DsKm_TrazaComplete(object? sender, bool e)
+        private void DsKm_TrazaDescargada(object? sender, bool e)
         {
             // Posting the result through StartForeground again replaces the progress notification,
             // because it reuses the same notification id.
             RegisterNotification(e ? "Descarga completada con éxito" : "Descarga fallida");
-            dskm.TrazaDescargada -= DsKm_TrazaComplete;
+            dskm.TrazaDescargada -= DsKm_TrazaDescargada;
             // Blocks the raising thread for 5 seconds so the result stays visible before Finish
             // takes the notification down.
             System.Threading.Thread.Sleep(TimeSpan.FromMilliseconds(5000));
