@@ -131,15 +131,13 @@ namespace CymeTec.ViewModels
             ConError = false;
             EntryEnabled = false;
             Registering = true;
-            string g=Guid.NewGuid().ToString("N");
             // With again set, the values saved in Configuracion are reused instead of the form
             // entries, so the same registration can be sent once more.
-            int comp=(again ?? false) ?Configuracion.CompaniaCelular : Compania.Value;
             // An existing GUID is kept so a repeated registration keeps the same identity; a new
             // one is used only when none is stored.
-            RegisterDetails datos = new() { GUID = Configuracion.GUID ?? g, NOMBRE = ((again ?? false) ? Configuracion.Nombre : Nombre).Trim(), APELLIDO = ((again ?? false) ? Configuracion.Apellido : Apellido).Trim(),
-                COMPANIA = comp, CELULAR = ((again ?? false) ? Configuracion.Celular : Prefijo + Numero).Trim()
-                ,APPHK = hs != null ? hs.GenerateHashkey() : null
+            RegisterDetails datos = new() { GUID = Configuracion.GUID ?? Guid.NewGuid().ToString("N"), NOMBRE = ((again ?? false) ? Configuracion.Nombre : Nombre).Trim(), APELLIDO = ((again ?? false) ? Configuracion.Apellido : Apellido).Trim(),
+                COMPANIA = (again ?? false) ? Configuracion.CompaniaCelular : Compania.Value, CELULAR = ((again ?? false) ? Configuracion.Celular : Prefijo + Numero).Trim()
+                ,APPHK = hashService != null ? hashService.GenerateHashkey() : null
             };
             if (await DataStoreMensaje.Instance.Register(datos))
             {
@@ -173,7 +171,7 @@ namespace CymeTec.ViewModels
 
         private void Configuracion_Permisos_Change(object sender, EventArgs e) => PermisoChat= App.TienePermiso("1");
 
-        IHashService hs=null;
+        IHashService hashService=null;
 
         public AboutViewModel()
         {
@@ -191,7 +189,7 @@ namespace CymeTec.ViewModels
                 Application.Current.HandlerChanged += Current_HandlerChanged;
                 try
                 {
-                    hs = Application.Current?.Handler?.MauiContext.Services.GetService<IHashService>();
+                    hashService = Application.Current?.Handler?.MauiContext.Services.GetService<IHashService>();
                 }
                 catch (Exception) { }
             }
@@ -199,12 +197,12 @@ namespace CymeTec.ViewModels
 
         private void Current_HandlerChanged(object sender, EventArgs e)
         {
-            if ((Configuracion.GUID == null )&& hs == null)
+            if ((Configuracion.GUID == null )&& hashService == null)
             {
-                hs = Application.Current?.Handler?.MauiContext.Services.GetService<IHashService>();
+                hashService = Application.Current?.Handler?.MauiContext.Services.GetService<IHashService>();
                 // The handler is removed once the service is found, so later handler changes do no
                 // more lookups.
-                if (hs != null)
+                if (hashService != null)
                     Application.Current.HandlerChanged -= Current_HandlerChanged;
             }
         }

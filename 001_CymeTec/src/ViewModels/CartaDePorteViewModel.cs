@@ -69,10 +69,6 @@ namespace CymeTec.ViewModels
                                     VAGONES = groupby.Count(),
                                     CPES = groupby.ToList().OrderBy(x => x.VAGON)
                                 };
-                // Iterating again below re-runs the grouping query, because the LINQ result is not
-                // materialized.
-                int cnt = resultado.Count();
-
                 foreach (var op in resultado)
                 {
                     List<Cpe> lstCPes = new List<Cpe>();
@@ -160,9 +156,7 @@ namespace CymeTec.ViewModels
 
                         // The current filter is passed in, so the rebuilt operations keep what the
                         // user typed.
-                        var op3 = new Operativo(op.PARAMETRO, op.NROOPERATIVO, op.DESTINO, op.TONEL, op.VAGONES, lstCPes, Filtro);
-
-                        Operativos.Add(op3);
+                        Operativos.Add(new Operativo(op.PARAMETRO, op.NROOPERATIVO, op.DESTINO, op.TONEL, op.VAGONES, lstCPes, Filtro));
                     }
                 }
             }

@@ -333,37 +333,37 @@ namespace CymeTec.ViewModels
                         cont = 0;
                 }
                 // Axes[0] is the left, vertical axis and carries km (DataPoint Y). Axes[1] is the
-                // bottom axis and carries speed (DataPoint X), despite the variable name.
-                var ejeX = (LinearAxis)ChartModel.Axes[0]; // Tomo el eje vertical, para manejar de forma manual el zoom y pan del grafico    
+                // bottom axis and carries speed (DataPoint X).
+                var ejeY = (LinearAxis)ChartModel.Axes[0]; // Tomo el eje vertical, para manejar de forma manual el zoom y pan del grafico    
                 if (divisional.Sentido == 1)
                 {
                     // For ascending km, the absolute bounds are the data range plus a 7 km margin.
                     // The low margin is 1 km only when the whole range lies below the current
                     // minimum.
-                    if (divisional.maxval < ejeX.AbsoluteMinimum)
+                    if (divisional.maxval < ejeY.AbsoluteMinimum)
                     {
-                        if (!max || (max && divisional.minval < ejeX.AbsoluteMinimum))
+                        if (!max || (max && divisional.minval < ejeY.AbsoluteMinimum))
                         {
-                            ejeX.AbsoluteMinimum = divisional.minval - 1.0;
+                            ejeY.AbsoluteMinimum = divisional.minval - 1.0;
                             max = true;
                         }                            
-                        if (!min || (min && divisional.maxval > ejeX.AbsoluteMaximum))
+                        if (!min || (min && divisional.maxval > ejeY.AbsoluteMaximum))
                         {
-                            ejeX.AbsoluteMaximum = divisional.maxval + 7.0;
+                            ejeY.AbsoluteMaximum = divisional.maxval + 7.0;
                             min = true;
                         }
                             
                     }
                     else
                     {
-                        if (!min || (min && divisional.maxval > ejeX.AbsoluteMaximum))
+                        if (!min || (min && divisional.maxval > ejeY.AbsoluteMaximum))
                         {
-                            ejeX.AbsoluteMaximum = divisional.maxval + 7.0;
+                            ejeY.AbsoluteMaximum = divisional.maxval + 7.0;
                             min = true;
                         }                            
-                        if (!max || (max && divisional.minval < ejeX.AbsoluteMinimum))
+                        if (!max || (max && divisional.minval < ejeY.AbsoluteMinimum))
                         {
-                            ejeX.AbsoluteMinimum = divisional.minval - 7.0;
+                            ejeY.AbsoluteMinimum = divisional.minval - 7.0;
                             max = true;
                         }                         
                     }
@@ -372,29 +372,29 @@ namespace CymeTec.ViewModels
                 {
                     // For descending km, the range is mirrored: -maxval becomes the lower bound
                     // and -minval the upper bound, each with a 7 km margin.
-                    if (-1.0 * divisional.minval < ejeX.AbsoluteMinimum)
+                    if (-1.0 * divisional.minval < ejeY.AbsoluteMinimum)
                     {
-                        if (!max || (max && (-1.0 * divisional.maxval) < ejeX.AbsoluteMinimum))
+                        if (!max || (max && (-1.0 * divisional.maxval) < ejeY.AbsoluteMinimum))
                         {
-                            ejeX.AbsoluteMinimum = (-1.0 * divisional.maxval) - 7.0;
+                            ejeY.AbsoluteMinimum = (-1.0 * divisional.maxval) - 7.0;
                             max = true;
                         }                            
-                        if (!min || (min && (-1.0 * divisional.minval) > ejeX.AbsoluteMaximum))
+                        if (!min || (min && (-1.0 * divisional.minval) > ejeY.AbsoluteMaximum))
                         {
-                            ejeX.AbsoluteMaximum = (-1.0 * divisional.minval) + 7.0;
+                            ejeY.AbsoluteMaximum = (-1.0 * divisional.minval) + 7.0;
                             min = true;
                         }                            
                     }
                     else
                     {
-                        if (!min || (min && (-1.0 * divisional.minval) > ejeX.AbsoluteMaximum))
+                        if (!min || (min && (-1.0 * divisional.minval) > ejeY.AbsoluteMaximum))
                         {
-                            ejeX.AbsoluteMaximum = (-1.0 * divisional.minval) + 7.0;
+                            ejeY.AbsoluteMaximum = (-1.0 * divisional.minval) + 7.0;
                             min = true;
                         }                            
-                        if (!max || (max && (-1.0 * divisional.maxval) < ejeX.AbsoluteMinimum))
+                        if (!max || (max && (-1.0 * divisional.maxval) < ejeY.AbsoluteMinimum))
                         {
-                            ejeX.AbsoluteMinimum = (-1.0 * divisional.maxval) - 7.0;
+                            ejeY.AbsoluteMinimum = (-1.0 * divisional.maxval) - 7.0;
                             max = true;
                         }                            
                     }
@@ -409,8 +409,8 @@ namespace CymeTec.ViewModels
                             // With a known position, the initial window is 14 km centred on the
                             // start of the range. It is overridden below when the window is not
                             // under user control.
-                            ejeX.Maximum = divisional.Sentido == 1 ? divisional.minval + 7.0 : -1.0 * divisional.maxval + 7.0; // Máximo inicial en X,
-                            ejeX.Minimum = divisional.Sentido == 1 ? divisional.minval - 7.0 : -1.0 * divisional.maxval - 7.0; // Mínimo inicial en X                        
+                            ejeY.Maximum = divisional.Sentido == 1 ? divisional.minval + 7.0 : -1.0 * divisional.maxval + 7.0; // Máximo inicial en Y,
+                            ejeY.Minimum = divisional.Sentido == 1 ? divisional.minval - 7.0 : -1.0 * divisional.maxval - 7.0; // Mínimo inicial en Y                        
                         }                        
                     }
                 }
@@ -433,19 +433,19 @@ namespace CymeTec.ViewModels
                         {
                             // Widens the absolute bounds when the train is outside the section
                             // data, so the marker is never clipped.
-                            if (divisional.Actual.Y < ejeX.AbsoluteMinimum) // Mínimo inicial en X,
+                            if (divisional.Actual.Y < ejeY.AbsoluteMinimum) // Mínimo inicial en Y,
                             {
-                                ejeX.AbsoluteMinimum = divisional.Actual.Y - 1.0;
-                                ejeX.Maximum = divisional.Actual.Y + 7.0; // Máximo inicial en X,
-                                ejeX.Minimum = divisional.Actual.Y - 1.0; // Mínimo inicial en X
+                                ejeY.AbsoluteMinimum = divisional.Actual.Y - 1.0;
+                                ejeY.Maximum = divisional.Actual.Y + 7.0; // Máximo inicial en Y,
+                                ejeY.Minimum = divisional.Actual.Y - 1.0; // Mínimo inicial en Y
 
                             }
 
-                            if (divisional.Actual.Y > ejeX.AbsoluteMaximum) // Mínimo inicial en X,
+                            if (divisional.Actual.Y > ejeY.AbsoluteMaximum) // Mínimo inicial en Y,
                             {
-                                ejeX.AbsoluteMaximum = divisional.Actual.Y + 7.0;
-                                ejeX.Maximum = divisional.Actual.Y + 7.0; // Máximo inicial en X,
-                                ejeX.Minimum = divisional.Actual.Y - 1.0; // Mínimo inicial en X
+                                ejeY.AbsoluteMaximum = divisional.Actual.Y + 7.0;
+                                ejeY.Maximum = divisional.Actual.Y + 7.0; // Máximo inicial en Y,
+                                ejeY.Minimum = divisional.Actual.Y - 1.0; // Mínimo inicial en Y
                             }
 
                             ((List<ScatterPoint>)scatterSeries.ItemsSource).Add(new ScatterPoint(divisional.Actual.X, divisional.Actual.Y, 14.0, double.NaN, null));
@@ -458,14 +458,14 @@ namespace CymeTec.ViewModels
                                 // Follows the train with 1 km behind and 7 km ahead, for example Y
                                 // 120 gives a window of 119 to 127. The try blocks keep an axis
                                 // setter exception from stopping the plot.
-                                ejeX.Maximum = divisional.Actual.Y + 7.0;
+                                ejeY.Maximum = divisional.Actual.Y + 7.0;
                             }
                             catch (Exception)
                             {
                             }
                             try
                             {
-                                ejeX.Minimum = divisional.Actual.Y - 1.0;
+                                ejeY.Minimum = divisional.Actual.Y - 1.0;
                             }
                             catch (Exception)
                             {
@@ -482,14 +482,14 @@ namespace CymeTec.ViewModels
                 {
                     try
                     {
-                        ejeX.Maximum = ejeX.AbsoluteMinimum + 8.0;
+                        ejeY.Maximum = ejeY.AbsoluteMinimum + 8.0;
                     }
                     catch (Exception)
                     {
                     }
                     try
                     {
-                        ejeX.Minimum = ejeX.AbsoluteMinimum;
+                        ejeY.Minimum = ejeY.AbsoluteMinimum;
                     }
                     catch (Exception)
                     {
@@ -533,8 +533,8 @@ namespace CymeTec.ViewModels
                         limitesDiv.Add(new LimitesDivision(item.DIV)
                         {
                             Actual = new OxyPlot.DataPoint(item.VELOCIDAD, (item.DIRECCION * item.KM)),
-                            maxval = (double)item.KM + 7.0,
-                            minval = (double)item.KM - 7.0,
+                            maxval = item.KM + 7.0,
+                            minval = item.KM - 7.0,
                             maxvalvel = 80.0,
                             Sentido = item.DIRECCION
                         });

@@ -51,13 +51,11 @@ namespace CymeTec.ViewModels
             Respuesta = string.Empty;
             if (await App.AskCameraPermission())
             {
-                var res = await Shell.Current.ShowPopupAsync(new CamaraPopup());
-
                 // A dismissed popup yields null, which leaves the page idle with no reply shown.
-                string tmp = (string)res;
-                if (tmp != null)
+                string codigo = (string)await Shell.Current.ShowPopupAsync(new CamaraPopup());
+                if (codigo != null)
                 {
-                    await VerificarQR(tmp);
+                    await VerificarQR(codigo);
                 }
                 else
                 {
@@ -82,7 +80,7 @@ namespace CymeTec.ViewModels
             ConDatos = !string.IsNullOrEmpty(Respuesta);
         }
 
-        private async Task VerificarQR(string Texto)
+        private async Task VerificarQR(string texto)
         {
             CambiarEstado(1);
             Respuesta = "";
@@ -95,7 +93,7 @@ namespace CymeTec.ViewModels
 
             try
             {
-                var mqr = JsonSerializer.Deserialize<MensajeQR>(Texto);
+                var mqr = JsonSerializer.Deserialize<MensajeQR>(texto);
 
                 // Permisos is a comma-separated list; the scanned OPCION must match one entry
                 // exactly as text.
@@ -105,7 +103,7 @@ namespace CymeTec.ViewModels
                 {
                     string response = string.Empty;
                     string col = "#FFF";
-                    var respuesta = await ApiHelper.Instance.ExecuteQueryType<RespuestaQR>("QR/EjecutarQR", "POST", Texto, Configuracion.TokenWeb, false, false);
+                    var respuesta = await ApiHelper.Instance.ExecuteQueryType<RespuestaQR>("QR/EjecutarQR", "POST", texto, Configuracion.TokenWeb, false, false);
 
                     // A null or incomplete server reply lands here and is shown as a connection
                     // error in red.
@@ -141,11 +139,11 @@ namespace CymeTec.ViewModels
             {
                 // Text that is not valid JSON is tried as a pipe-separated code: "RES|x|y" with
                 // permission 19 gives "Salir|x".
-                string[] tmp = Texto.Split("|");
+                string[] partes = texto.Split("|");
 
-                if (App.TienePermiso("19") && tmp.Length >= 3 && tmp[0] == "RES")
+                if (App.TienePermiso("19") && partes.Length >= 3 && partes[0] == "RES")
                 {
-                    toReturn = "Salir|" + tmp[1];
+                    toReturn = "Salir|" + partes[1];
                 }
                 else
                 {

@@ -75,19 +75,19 @@ namespace CymeTec.ViewModels
         {
             // Detaches both handlers so the menu stops updating while hidden; Appearing attaches
             // them again.
-            DataStoreMensaje.Instance.MessagesChange -= MessageService_MessagesChange;
-            DataStoreMensaje.Instance.AuvsChange -= MessageService_MessagesChange;
+            DataStoreMensaje.Instance.MessagesChange -= DataStoreMensaje_MessagesChange;
+            DataStoreMensaje.Instance.AuvsChange -= DataStoreMensaje_MessagesChange;
         }
 
         [RelayCommand]
         private void Appearing()
         {
-            DataStoreMensaje.Instance.MessagesChange += MessageService_MessagesChange;
-            DataStoreMensaje.Instance.AuvsChange += MessageService_MessagesChange;
+            DataStoreMensaje.Instance.MessagesChange += DataStoreMensaje_MessagesChange;
+            DataStoreMensaje.Instance.AuvsChange += DataStoreMensaje_MessagesChange;
             DataStoreMensaje.Instance.Vincular_Procedimientos();
         }
 
-        private void MessageService_MessagesChange(object sender, string tipo, Message message = null)
+        private void DataStoreMensaje_MessagesChange(object sender, string tipo, Message message = null)
         {
             _ = Task.Delay(10);
             // The badge counts unread messages plus pending acceptances together.
