@@ -125,7 +125,7 @@ namespace CymeTec
                     "android.resource://" + PackageName + "/raw/" + archivo); // raw/…
 
                 // añade/il – canal con sonido
-                var chanelSonido = new NotificationChannel(archivo,
+                var canalSonido = new NotificationChannel(archivo,
                                                                 archivo,
                                                                 NotificationImportance.High)
                 {
@@ -133,9 +133,9 @@ namespace CymeTec
 
                 };
 
-                chanelSonido.SetSound(soundUri, audio);
+                canalSonido.SetSound(soundUri, audio);
 
-                mgr.CreateNotificationChannel(chanelSonido);
+                mgr.CreateNotificationChannel(canalSonido);
             }
 
             return;

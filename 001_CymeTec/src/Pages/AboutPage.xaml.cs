@@ -14,6 +14,6 @@ public partial class AboutPage : ContentPage
         lblBuild.Text = AppInfo.BuildString;
 
         BindingContext = vm = new AboutViewModel();
-        ((AppShell)Shell.Current).Title = "Configuración";
+        Shell.Current.Title = "Configuración";
     }
 }

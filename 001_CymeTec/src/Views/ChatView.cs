@@ -8,7 +8,7 @@ public partial class ChatView : ContentView
 {
     public ChatView()
     {
-        // Builds the bubble from XAML; bindings use the inherited message context.
+        // Builds the chat in code (ChatView.xsg.cs); the list, the entry and the buttons bind to ChatViewModel.
         InitializeComponent();
         
     }
