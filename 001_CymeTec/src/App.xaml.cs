@@ -429,15 +429,15 @@ public partial class App : Application
 
         try
         {
-            var list2 = await SQLiteMensajeStore.Instance.GetAUVAsync();
+            var auvs = await SQLiteMensajeStore.Instance.GetAUVAsync();
 
-            if (list2 != null)
+            if (auvs != null)
             {
-                foreach (var au in list2)
+                foreach (var guardada in auvs)
                 {
-                    AUV auv = new AUV(au.AUV)
+                    AUV auv = new AUV(guardada.AUV)
                     {
-                        Estado = au.ESTADO
+                        Estado = guardada.ESTADO
                     };
                     // Each AUV keeps its stored state (ESTADO) when it is rebuilt from SQLite.
                     await DataStoreMensaje.Instance.AgregarAUV(auv, true, true);

@@ -77,7 +77,6 @@ namespace CymeTec.Services
         public byte[] RotateImage(byte[] imageData, float rotation)
         {
             // On failure the caller gets the original bytes back.
-            var sourceImage = imageData;
             try
             {
                 var originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length)!;
@@ -97,13 +96,12 @@ namespace CymeTec.Services
             }
             catch (Exception)
             {
-                return sourceImage;
+                return imageData;
             }
         }
 
         public byte[] RotateImageToMaxWH(byte[] imageData)
         {
-            var sourceImage = imageData;
             try
             {
                 var originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length)!;
@@ -125,7 +123,7 @@ namespace CymeTec.Services
             }
             catch (Exception)
             {
-                return sourceImage;
+                return imageData;
             }
         }
 
