@@ -8,7 +8,8 @@ public partial class ChatView : ContentView
 {
     public ChatView()
     {
-        // Builds the chat in code (ChatView.xsg.cs); the list, the entry and the buttons bind to ChatViewModel.
+        // Builds the chat in code (ChatView.xsg.cs); the list, the entry and the buttons bind to
+        // ChatViewModel.
         InitializeComponent();
         
     }
